@@ -1,0 +1,76 @@
+using JetBrains.Annotations;
+using RoR2;
+using System;
+using System.Runtime.InteropServices;
+using UnityEngine;
+using UnityEngine.Networking;
+namespace Unity
+{
+    [StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
+    public class GeneratedNetworkCode
+    {
+        public GeneratedNetworkCode()
+        {
+        }
+
+        /// <summary>
+        /// Reads a ushort count followed by that many packed values. A count of 0 returns a shared
+        /// empty array.
+        /// </summary>
+        public static int[] _ReadArrayInt32_None(NetworkReader reader)
+        {
+            var array = reader.ReadUInt16();
+            if (array == 0)
+            {
+                return Array.Empty<int>();
+            }
+            var array2 = new int[array];
+            for (var i = 0; i < array2.Length; i++)
+            {
+                ref var array3 = ref array2;
+                var value = i;
+                // Values were written as uint, so negative ints come back unchanged through the
+                // cast.
+                array3[value] = (int)reader.ReadPackedUInt32();
+            }
+            return array2;
+        }
+
+        public static void _WriteArrayInt32_None(NetworkWriter writer, int[] value)
+        {
+            // Null is written as length 0, so it is read back as an empty array, not null.
+            if (value == null)
+            {
+                writer.Write((ushort)0);
+                return;
+            }
+            // The length is cut to 16 bits. Arrays of 65536 or more elements write a wrapped count
+            // but still write every value, which desynchronizes the reader.
+            ushort num = (ushort)value.Length;
+            writer.Write(num);
+            for (ushort arg = 0; arg < value.Length; arg++)
+            {
+                writer.WritePackedUInt32((uint)value[(int)arg]);
+            }
+        }
+
+        /// <summary>
+        /// Writes exactly what _WriteArrayInt32_None writes.
+        /// </summary>
+        public static void ah(NetworkWriter writer, int[] value)
+        {
+            if (value == null)
+            {
+                writer.Write((ushort)0);
+                return;
+            }
+            ushort num = (ushort)value.Length;
+            writer.Write(num);
+            for (ushort arg = 0; arg < value.Length; arg++)
+            {
+                writer.WritePackedUInt32((uint)value[(int)arg]);
+            }
+        }
+
+    }
+}

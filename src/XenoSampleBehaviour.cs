@@ -1,0 +1,342 @@
+using Assets.RoR2.Scripts.Platform;
+using EntityStates;
+using HG;
+using MonoMod.RuntimeDetour;
+using RoR2;
+using RoR2.Navigation;
+using RoR2.Orbs;
+using RoR2.Projectile;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using TMPro;
+using UnityEngine;
+using UnityEngine.Networking;
+using UnityEngine.ResourceManagement.AsyncOperations;
+using UnityEngine.UI;
+using RoR2.Skills;
+
+namespace Xenologist
+{
+    class XenoSampleBehaviour : NetworkBehaviour
+    {
+
+        public float maxTrackingDistance = 20f;
+        public float maxTrackingAngle = 20f;
+        public float trackerUpdateFrequency = 10f;
+        private readonly BullseyeSearch search = new BullseyeSearch();
+        public HurtBox trackingTarget;
+        public CharacterBody characterBody;
+        public TeamComponent teamComponent;
+        public InputBankTest inputBank;
+        public float trackerUpdateStopwatch;
+        public Indicator indicator;
+
+        private CharacterBody body;
+        private SkillLocator skillLocator;
+
+        public bool canExecute = true;
+        public List<int> sampleCount = new List<int> { 0,0,0,0,0,0,0,0,0 };
+        public string sound = "Play_ui_obj_nullWard_activate";
+        public TextMeshProUGUI[] sampleCounters;
+        public float crosshairRotation = 0f;
+        public RawImage[] dots;
+        public GameObject boomerangProjectile;
+        public XenoBoomerang boomerangBehaviour;
+        public SampleTracker tracker;
+        public Transform dotRoot;
+        public MeshRenderer[] displaySamples;
+        public float rotSpeed = -0.6F;
+
+        private void SearchForTarget(Ray aimRay)
+        {
+            search.teamMaskFilter = TeamMask.GetUnprotectedTeams(teamComponent.teamIndex);
+            search.filterByLoS = true;
+            search.searchOrigin = aimRay.origin;
+            search.searchDirection = aimRay.direction;
+            search.sortMode = BullseyeSearch.SortMode.Distance;
+            search.maxDistanceFilter = maxTrackingDistance;
+            search.maxAngleFilter = maxTrackingAngle;
+            search.RefreshCandidates();
+            search.FilterOutGameObject(base.gameObject);
+            this.trackingTarget = search.GetResults().FirstOrDefault<HurtBox>();
+        }
+
+        public Action<List<int>, List<int>> onSampleUpdated { get; set; }
+
+        public HurtBox target
+        {
+            get
+            {
+                return this.trackingTarget ? this.trackingTarget : null;
+            }
+        }
+
+        public Color dotColor(int sampleIndex)
+        {
+            switch (sampleIndex)
+            {
+                case 0:
+                    return MainPlugin.neutralColor;
+                case 1:
+                    return MainPlugin.blazingColor;
+                case 2:
+                    return MainPlugin.overloadingColor;
+                case 3:
+                    return new Color(0.5254902f, 0.9098039f, 0.9490196f);
+                case 4:
+                    return MainPlugin.mendingColor;
+                case 5:
+                    return new Color(0.2627451f, 0.5647059f, 0.2980392f);
+                case 6:
+                    return new Color(0.2627451f, 0.6039216f, 0.5803922f);
+                case 7:
+                    return MainPlugin.perfectedColor;
+                case 8:
+                    return MainPlugin.voidtouchedColor;
+            }
+            return MainPlugin.neutralColor;
+        }
+
+        Material getSampleMaterial(int sampleIndex)
+        {
+            switch (sampleIndex)
+            {
+                default:
+                    return Prefabs.neutral;
+                case 1: return Prefabs.blazing;
+                case 2: return Prefabs.overloading;
+                case 3: return Prefabs.glacial;
+                case 4: return Prefabs.mending;
+                case 5: return Prefabs.malachite;
+                case 6: return Prefabs.celestine;
+                case 7: return Prefabs.perfected;
+                case 8: return Prefabs.voidtouched;
+            }
+        }
+
+
+        private void Awake()
+        {
+            indicator = new Indicator(base.gameObject, Prefabs.scanIndicator);
+        }
+        private void OnEnable()
+        {
+            maxTrackingDistance = 50f;
+            indicator.active = true;
+            body = GetComponent<CharacterBody>();
+            if (body && body.modelLocator && body.modelLocator.modelTransform)
+            {
+                ChildLocator component = body.modelLocator.modelTransform.GetComponent<ChildLocator>();
+                if (component)
+                {
+                    displaySamples = component.FindChild("Chest").GetComponentsInChildren<MeshRenderer>();
+                }
+            }
+
+            skillLocator = body.skillLocator;
+        }
+
+        private void OnDisable()
+        {
+            indicator.active = false;
+        }
+
+        private void Start()
+        {
+
+            AkBankManager.LoadBankAsync("char_treeBot");
+            AkBankManager.LoadBankAsync("char_Toolbot");
+            AkBankManager.LoadBankAsync("char_Merc");
+            AkBankManager.LoadBankAsync("char_Mage");
+            this.characterBody = GetComponent<CharacterBody>();
+            inputBank = GetComponent<InputBankTest>();
+            teamComponent = GetComponent<TeamComponent>();
+            if (body.masterObject)//host spawns drones per-client
+            {
+                var b = body.masterObject.GetComponent<SampleTracker>();
+                if (b)
+                {
+                    tracker = b;
+                }
+                else
+                {
+                    tracker = body.masterObject.AddComponent<SampleTracker>();
+                }
+                if (NetworkServer.active && !tracker.droneMaster)
+                {
+                    MasterSummon x = new MasterSummon();
+                    x.masterPrefab = Prefabs.droneMaster;
+                    x.position = base.transform.position + base.transform.forward * 3f;
+                    x.rotation = Util.QuaternionSafeLookRotation(base.transform.forward);
+                    x.summonerBodyObject = base.gameObject;
+                    x.ignoreTeamMemberLimit = true;
+                    tracker.droneMaster = x.Perform();
+                    Deployable deployable = tracker.droneMaster.gameObject.AddComponent<Deployable>();
+                    deployable.onUndeploy = new UnityEngine.Events.UnityEvent();
+                    deployable.onUndeploy.AddListener(tracker.droneMaster.TrueKill);
+                    characterBody.master.AddDeployable(deployable, Prefabs.drone);
+                }
+            }
+            if (tracker)
+            {
+                if (tracker.crosshairRotation != 0)
+                {
+                     crosshairRotation = tracker.crosshairRotation;
+                    if (dotRoot)
+                    {
+                        dotRoot.transform.localRotation = Quaternion.Euler(0, 0, crosshairRotation);
+                    }
+                }
+                for (int i = 0; i < tracker.sampleList.Count; i++)
+                {
+                    var x = tracker.sampleList[i];
+                    sampleCount[x]++;
+                }
+                tracker.sampleCount = sampleCount;
+                if (tracker.droneBehaviour && !tracker.droneBehaviour.machine)
+                {
+                    tracker.droneBehaviour.machine = Array.Find(base.GetComponents<EntityStateMachine>(), x => x.customName == "Drone");
+                }
+                tracker.body = body;
+                for (int i = 0; i < tracker.sampleList.Count; i++)
+                {
+                    var x = tracker.sampleList[i];
+                    displaySamples[i].material = getSampleMaterial(x);
+                }
+                foreach (var i in tracker.sampleList)
+                {
+                    var x = sampleCount[i];
+                    var y = SpecialPickerState.indexSkillDef(i);
+                    if (x == 10)
+                    {
+                        body.skillLocator.special.SetSkillOverride(gameObject, y, GenericSkill.SkillOverridePriority.Contextual);
+                    }
+                }
+            } 
+        }
+
+        public int GetSampleCount(int sampleIndex)
+        {
+            return sampleCount[sampleIndex];
+        }
+
+        [Command]
+        public void CmdAddEliteBuff(int buffIndex)
+        {
+            if (!IsValidBuffIndex(buffIndex))
+            {
+                return;
+            }
+            body.AddBuff((BuffIndex)buffIndex);
+        }
+
+        [Command]
+        public void CmdRemoveEliteBuff(int buffIndex)
+        {
+            if (!IsValidBuffIndex(buffIndex))
+            {
+                return;
+            }
+            body.RemoveBuff((BuffIndex)buffIndex);
+        }
+
+        private static bool IsValidBuffIndex(int buffIndex)
+        {
+            return buffIndex >= 0 && buffIndex < BuffCatalog.buffCount;
+        }
+
+        [ClientRpc]
+        public void RpcAddSample(int sampleIndex)
+        {
+            if (!tracker || tracker.sampleList.IsNullOrEmpty() || dots.IsNullOrEmpty() || displaySamples.IsNullOrEmpty() || sampleCount.IsNullOrEmpty() || tracker.sampleCount.IsNullOrEmpty() || sampleCounters.IsNullOrEmpty())
+            {
+                return;
+            }
+            if (tracker.currentSampleIndex != 9)
+            {
+                tracker.currentSampleIndex++;
+            }
+            else
+            {
+                tracker.currentSampleIndex = 0;
+            }
+            tracker.sampleList[tracker.currentSampleIndex] = sampleIndex;
+            if (dots != null && dots.Length > 0 && dots[tracker.currentSampleIndex])
+            {
+                dots[tracker.currentSampleIndex].color = dotColor(sampleIndex);
+            }
+            if (displaySamples != null && displaySamples.Length > 0 && displaySamples[tracker.currentSampleIndex])
+            {
+                displaySamples[tracker.currentSampleIndex].material = getSampleMaterial(sampleIndex);
+            }
+            for (int i = 0; i < sampleCount.Count; i++)
+            {
+                sampleCount[i] = 0;
+            }
+            foreach (var i in tracker.sampleList)
+            {
+                sampleCount[i]++;
+            }
+            tracker.sampleCount = sampleCount;
+            CmdUpdateSampleCount(sampleCount.ToArray());
+            for (int i = 0; i < sampleCounters.Length; i++)
+            {
+                var sampleCounter = sampleCounters[i];
+                var count = sampleCount[i];
+                sampleCounter.text = count > 0 ? "x" + count : "";
+            }
+            crosshairRotation += -36f;
+            tracker.crosshairRotation = crosshairRotation;
+            onSampleUpdated?.Invoke(tracker.sampleList, sampleCount);
+        }
+
+        [Command]
+        public void CmdUpdateSampleCount(int[] s)
+        {
+            RpcUpdateSampleCount(s);
+        }
+
+        [ClientRpc]
+        public void RpcUpdateSampleCount(int[] s)
+        {
+            var list = s.ToList();
+            if (sampleCount == list) return;
+            sampleCount = list;
+            tracker.sampleCount = sampleCount;
+        }
+
+        private void FixedUpdate()
+        {
+            this.trackerUpdateStopwatch += Time.fixedDeltaTime;
+            if (this.trackerUpdateStopwatch >= 1f / trackerUpdateFrequency)
+            {
+                this.trackerUpdateStopwatch -= 1f / trackerUpdateFrequency;
+
+                Ray aimRay = new Ray(this.inputBank.aimOrigin, this.inputBank.aimDirection);
+
+                this.SearchForTarget(aimRay);
+                this.indicator.targetTransform = (bool)trackingTarget ? this.trackingTarget.transform : null;
+            }
+            if (body && body.skillLocator && body.skillLocator.utility)
+            {
+                indicator.active = body.skillLocator.utility.CanExecute();
+            }
+            if (dotRoot)
+            {
+                dotRoot.transform.localRotation = Quaternion.Lerp(dotRoot.transform.localRotation, Quaternion.Euler(0, 0, crosshairRotation), rotSpeed * -36f * Time.fixedDeltaTime);
+            }
+        }
+
+        public void SetPanel(GameObject samplePanel)
+        {
+            this.sampleCounters = samplePanel.GetComponentsInChildren<TextMeshProUGUI>();
+            for (int i = 0; i < this.sampleCounters.Length; i++)
+            {
+                TextMeshProUGUI textMeshProUGUI = this.sampleCounters[i];
+                int num = tracker.sampleList.Count((int x) => x == i);
+                textMeshProUGUI.text = num > 0 ? "x" + num.ToString() : "";
+            }
+        }
+    }
+}
