@@ -4,7 +4,6 @@ using RoR2;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
 using EntityStates;
-using RoR2.EntityLogic;
 using RoR2.Skills;
 using RoR2.Orbs;
 using RoR2.CharacterAI;

@@ -1,7 +1,6 @@
 using System;
 using BepInEx.Configuration;
 using BepInEx;
-using BepInEx.Logging;
 using Microsoft.Win32.SafeHandles;
 
 namespace Xenologist

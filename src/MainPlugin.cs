@@ -670,12 +670,12 @@ namespace Xenologist
         /// </summary>
         private void RegisterStates()
         {
-            ContentAddition.AddEntityState<EntityStates.Xenologist.Primary>(out _);
-            ContentAddition.AddEntityState<EntityStates.Xenologist.Secondary>(out _);
-            ContentAddition.AddEntityState<EntityStates.Xenologist.SecondaryInputWait>(out _);
-            ContentAddition.AddEntityState<EntityStates.Xenologist.SecondaryRecall>(out _);
-            ContentAddition.AddEntityState<EntityStates.Xenologist.Utility>(out _);
-            ContentAddition.AddEntityState<EntityStates.Xenologist.Special>(out _);
+            ContentAddition.AddEntityState<Primary>(out _);
+            ContentAddition.AddEntityState<Secondary>(out _);
+            ContentAddition.AddEntityState<SecondaryInputWait>(out _);
+            ContentAddition.AddEntityState<SecondaryRecall>(out _);
+            ContentAddition.AddEntityState<Utility>(out _);
+            ContentAddition.AddEntityState<Special>(out _);
             ContentAddition.AddEntityState<SpecialPickerState>(out _);
             ContentAddition.AddEntityState<SpecialNeutral>(out _);
             ContentAddition.AddEntityState<SpecialBlazing>(out _);
@@ -754,7 +754,7 @@ namespace Xenologist
             // With zero max, required and consumed stock, and no recharge, the primary never waits
             // on stock.
             XenoSkillDef primarySkillDef = UnityEngine.ScriptableObject.CreateInstance<XenoSkillDef>();
-            primarySkillDef.activationState = new SerializableEntityStateType(typeof(EntityStates.Xenologist.Primary));
+            primarySkillDef.activationState = new SerializableEntityStateType(typeof(Primary));
             primarySkillDef.activationStateMachineName = "Weapon";
             primarySkillDef.baseMaxStock = 0;
             primarySkillDef.baseRechargeInterval = 0f;
@@ -821,7 +821,7 @@ namespace Xenologist
                 VOIDTOUCHED + SECONDARY8DESCRIPTION);
 
             XenoSkillDef secondarySkillDef = UnityEngine.ScriptableObject.CreateInstance<XenoSkillDef>();
-            secondarySkillDef.activationState = new SerializableEntityStateType(typeof(EntityStates.Xenologist.Secondary));
+            secondarySkillDef.activationState = new SerializableEntityStateType(typeof(Secondary));
             // This routes the secondary to the "Boomerang" machine added in CreatePrefab, not to
             // the Weapon machine.
             secondarySkillDef.activationStateMachineName = "Boomerang";
@@ -884,7 +884,7 @@ namespace Xenologist
                 PERFECTED + UTILITY7DESCRIPTION + Environment.NewLine +
                 VOIDTOUCHED + UTILITY8DESCRIPTION);
             XenoSkillDef utilitySkillDef = UnityEngine.ScriptableObject.CreateInstance<XenoSkillDef>();
-            utilitySkillDef.activationState = new SerializableEntityStateType(typeof(EntityStates.Xenologist.Utility));
+            utilitySkillDef.activationState = new SerializableEntityStateType(typeof(Utility));
             // This routes the utility to the "Drone" machine added in CreatePrefab.
             utilitySkillDef.activationStateMachineName = "Drone";
             utilitySkillDef.baseMaxStock = 1;
@@ -1040,7 +1040,7 @@ namespace Xenologist
                 SPECIAL8DESCRIPTIONKEY);
 
             XenoSkillDef specialSkillDef = UnityEngine.ScriptableObject.CreateInstance<XenoSkillDef>();
-            specialSkillDef.activationState = new SerializableEntityStateType(typeof(EntityStates.Xenologist.Special));
+            specialSkillDef.activationState = new SerializableEntityStateType(typeof(Special));
             // The special shares the "Weapon" machine with the primary. At InterruptPriority.Skill
             // it is not dropped for the primary the way an Any-priority state would be.
             specialSkillDef.activationStateMachineName = "Weapon";

@@ -6,30 +6,18 @@ using System;
 using UnityEngine;
 using RoR2.Projectile;
 using UnityEngine.Networking;
-using static BepInEx.Configuration.ConfigEntryBase;
 using System.Runtime.CompilerServices;
 using UnityEngine.UI;
 using EntityStates;
 using R2API.Utils;
 using RoR2.CharacterAI;
 using RoR2.Skills;
-using RoR2.Items;
 using RoR2;
-using RoR2.ContentManagement;
-using R2API.ContentManagement;
 using RoR2.Audio;
 using UnityEngine.AddressableAssets;
 using RoR2.UI;
 using TMPro;
-using RoR2.ConVar;
-using On.RoR2.CameraModes;
-using RoR2.Stats;
-using RoR2.Achievements;
-using RoR2.Networking;
-using HG;
 using On;
-using EntityStates.VoidJailer.Weapon;
-using Rewired.Utils.Attributes;
 using Rewired.ComponentControls.Effects;
 using R2API;
 
@@ -265,7 +253,7 @@ namespace Xenologist
                 {
                     // Both rings rotate about Z. Sibling 1 then swaps to the outer sprite and uses
                     // a speed of 60, so the inner and outer rings turn differently.
-                    RotateAroundAxis rotator = render.gameObject.AddRotationComponent(-60f, RotateAroundAxis.RotationAxis.Z);
+                    RotateAroundAxis rotator = Utils.AddRotationComponent(render.gameObject, -60f, RotateAroundAxis.RotationAxis.Z);
 
                     render.sprite = Assets.MainAssetBundle.LoadAsset<Sprite>("scanIndicatorInner");
                     render.transform.localPosition = Vector3.zero;

@@ -1,5 +1,6 @@
 using UnityEngine;
 using System;
+using EntityStates;
 using RoR2;
 using System.Collections.Generic;
 using RoR2.Orbs;

@@ -1,8 +1,8 @@
+using EntityStates;
 using RoR2;
 using R2API;
 using UnityEngine;
 using UnityEngine.Networking;
-using static RoR2.RoR2Content.Items;
 using static RoR2.RoR2Content;
 using RoR2.Orbs;
 using RoR2.Projectile;

@@ -4,7 +4,6 @@ using RoR2.Projectile;
 using System;
 using UnityEngine;
 using UnityEngine.Networking;
-using static UnityEngine.ParticleSystem.PlaybackState;
 
 namespace Xenologist
 {

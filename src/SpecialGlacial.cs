@@ -5,7 +5,6 @@ using RoR2.Orbs;
 using System;
 using UnityEngine;
 using static RoR2.HealthComponent;
-using static UnityEngine.ParticleSystem.PlaybackState;
 
 namespace Xenologist
 {

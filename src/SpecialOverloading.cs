@@ -8,7 +8,6 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.Networking;
 using static RoR2.CameraTargetParams;
-using static UnityEngine.ParticleSystem.PlaybackState;
 
 namespace Xenologist
 {

@@ -2,7 +2,6 @@ using EntityStates;
 using RoR2;
 using UnityEngine;
 using UnityEngine.Networking;
-using static UnityEngine.ParticleSystem.PlaybackState;
 
 namespace Xenologist
 {

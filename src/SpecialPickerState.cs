@@ -1,16 +1,12 @@
 using EntityStates;
-using EntityStates.DLC1.VoidSurvivor;
-using On.RoR2.Skills;
 using R2API;
 using RoR2;
-using RoR2.Networking;
 using RoR2.Orbs;
 using RoR2.Skills;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Networking;
 using static RoR2.DotController;
-using static RoR2.MasterSpawnSlotController;
 
 namespace Xenologist
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using RoR2;
 using RoR2.Projectile;
-using HG;
 using RoR2.Orbs;
 using UnityEngine.Networking;
 

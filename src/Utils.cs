@@ -6,11 +6,9 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.Events;
 using RoR2.Skills;
-using R2API.ContentManagement;
 using R2API;
 using System.Linq.Expressions;
 using Rewired.ComponentControls.Effects;
-using RoR2.ContentManagement;
 using System.Reflection;
 
 namespace Xenologist

@@ -5,7 +5,6 @@ using UnityEngine;
 using RoR2.Projectile;
 using System.Linq;
 using UnityEngine.Networking;
-using HG;
 using RoR2.Orbs;
 using UnityEngine.AddressableAssets;
 
@@ -87,9 +86,9 @@ namespace Xenologist {
         }
 
         public void Update() {
-            //make magic effect
-            if (overlap && overlap.attack != null && overlap.attack.damageType != (DamageType.DoT | DamageType.Generic)) {
-                overlap.attack.damageType = DamageType.DoT | DamageType.Generic;
+            //make magic effect; a voidtouched boomerang's hits also carry BypassBlock, which Hook's void re-strike looks for
+            if (overlap && overlap.attack != null && overlap.attack.damageType != (DamageType.DoT | (voidCount > 0 ? DamageType.BypassBlock : DamageType.Generic))) {
+                overlap.attack.damageType = DamageType.DoT | (voidCount > 0 ? DamageType.BypassBlock : DamageType.Generic);
             }
         }
 

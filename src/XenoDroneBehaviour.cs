@@ -2,7 +2,6 @@ using RoR2;
 using RoR2.CharacterAI;
 using System.Runtime.Serialization.Formatters;
 using UnityEngine;
-using ThreeEyedGames;
 
 namespace Xenologist {
     /// <summary>

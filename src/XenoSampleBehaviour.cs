@@ -1,9 +1,5 @@
-using Assets.RoR2.Scripts.Platform;
 using EntityStates;
-using HG;
-using MonoMod.RuntimeDetour;
 using RoR2;
-using RoR2.Navigation;
 using RoR2.Orbs;
 using RoR2.Projectile;
 using System;
@@ -98,7 +94,7 @@ namespace Xenologist
             return MainPlugin.neutralColor;
         }
 
-        Material getSampleMaterial(int sampleIndex)
+        internal static Material getSampleMaterial(int sampleIndex)
         {
             switch (sampleIndex)
             {
@@ -239,6 +235,58 @@ namespace Xenologist
                 return;
             }
             body.RemoveBuff((BuffIndex)buffIndex);
+        }
+
+        // What the network weaver adds for the two commands above: on the server the command runs at
+        // once; a client sends it through the command channel to the server's copy of this behaviour.
+        private static int kCmdCmdAddEliteBuff = 1331447187;
+        private static int kCmdCmdRemoveEliteBuff = -1180217545;
+
+        static XenoSampleBehaviour()
+        {
+            NetworkBehaviour.RegisterCommandDelegate(typeof(XenoSampleBehaviour), kCmdCmdAddEliteBuff, InvokeCmdCmdAddEliteBuff);
+            NetworkBehaviour.RegisterCommandDelegate(typeof(XenoSampleBehaviour), kCmdCmdRemoveEliteBuff, InvokeCmdCmdRemoveEliteBuff);
+        }
+
+        protected static void InvokeCmdCmdAddEliteBuff(NetworkBehaviour obj, NetworkReader reader)
+        {
+            ((XenoSampleBehaviour)obj).CmdAddEliteBuff((int)reader.ReadPackedUInt32());
+        }
+
+        protected static void InvokeCmdCmdRemoveEliteBuff(NetworkBehaviour obj, NetworkReader reader)
+        {
+            ((XenoSampleBehaviour)obj).CmdRemoveEliteBuff((int)reader.ReadPackedUInt32());
+        }
+
+        public void CallCmdAddEliteBuff(int buffIndex)
+        {
+            if (isServer)
+            {
+                CmdAddEliteBuff(buffIndex);
+                return;
+            }
+            SendCommandInternal(CommandWriter(kCmdCmdAddEliteBuff, buffIndex), 0, "CmdAddEliteBuff");
+        }
+
+        public void CallCmdRemoveEliteBuff(int buffIndex)
+        {
+            if (isServer)
+            {
+                CmdRemoveEliteBuff(buffIndex);
+                return;
+            }
+            SendCommandInternal(CommandWriter(kCmdCmdRemoveEliteBuff, buffIndex), 0, "CmdRemoveEliteBuff");
+        }
+
+        private NetworkWriter CommandWriter(int cmdHash, int buffIndex)
+        {
+            NetworkWriter writer = new NetworkWriter();
+            writer.Write((short)0);
+            writer.Write((short)5);
+            writer.WritePackedUInt32((uint)cmdHash);
+            writer.Write(GetComponent<NetworkIdentity>().netId);
+            writer.WritePackedUInt32((uint)buffIndex);
+            return writer;
         }
 
         private static bool IsValidBuffIndex(int buffIndex)

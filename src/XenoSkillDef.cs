@@ -1,15 +1,11 @@
-using BepInEx.Logging;
 using EntityStates;
 using JetBrains.Annotations;
 using Mono.Cecil.Cil;
-using MonoMod.Cil;
-using MonoMod.RuntimeDetour;
 using R2API;
 using RoR2;
 using RoR2.Skills;
 using UnityEngine;
 using UnityEngine.UI;
-using static UnityEngine.UI.GridLayoutGroup;
 namespace Xenologist
 {
     class XenoSkillDef : RoR2.Skills.SkillDef

@@ -1,0 +1,60 @@
+using UnityEngine;
+using UnityEngine.Networking;
+
+namespace Xenologist
+{
+    /// <summary>
+    /// The sample pickup dropped by Hook's death handler. It shows its sample's material, and the
+    /// server gives the sample to the first body with a XenoSampleBehaviour that enters its
+    /// collection trigger, after which the pickup goes.
+    /// </summary>
+    class SampleInteraction : NetworkBehaviour
+    {
+        /// <summary>
+        /// The sample indices, in the same 0 to 8 order as the aspect prefixes in MainPlugin.
+        /// </summary>
+        public static class SampleIdentifier
+        {
+            public const int Neutral_Sample = 0;
+            public const int Blazing_Sample = 1;
+            public const int Overloading_Sample = 2;
+            public const int Glacial_Sample = 3;
+            public const int Mending_Sample = 4;
+            public const int Malachite_Sample = 5;
+            public const int Celestine_Sample = 6;
+            public const int Perfected_Sample = 7;
+            public const int Voidtouched_Sample = 8;
+        }
+
+        public Renderer renderer;
+        [SyncVar]
+        public int sampleIndex;
+
+        public int NetworksampleIndex
+        {
+            get
+            {
+                return sampleIndex;
+            }
+            set
+            {
+                SetSyncVar(value, ref sampleIndex, 1u);
+            }
+        }
+
+        private void Start()
+        {
+            renderer.material = XenoSampleBehaviour.getSampleMaterial(sampleIndex);
+        }
+
+        private void OnTriggerEnter(Collider other)
+        {
+            XenoSampleBehaviour behaviour = other.GetComponentInParent<XenoSampleBehaviour>();
+            if (NetworkServer.active && behaviour)
+            {
+                behaviour.RpcAddSample(sampleIndex);
+                Destroy(gameObject);
+            }
+        }
+    }
+}
