@@ -638,10 +638,6 @@ namespace RoR2
             public static BuffDef HiddenInvincibility => VanillaContent.hiddenInvincibility;
             public static BuffDef Cloak => VanillaContent.cloak;
         }
-
-        public static class Items
-        {
-        }
     }
 
     public static class DLC1Content

@@ -248,10 +248,6 @@ namespace UnityEngine
 
             public static implicit operator MinMaxCurve(float constant) => new MinMaxCurve(constant);
         }
-
-        public struct PlaybackState
-        {
-        }
     }
 
     public enum ParticleSystemScalingMode

@@ -8,10 +8,6 @@ namespace UnityEngine.UI
     {
         public Color color = Color.white;
     }
-
-    public class GridLayoutGroup : MonoBehaviour
-    {
-    }
 }
 
 namespace UnityEngine.Events
