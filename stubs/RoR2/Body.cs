@@ -190,7 +190,11 @@ namespace RoR2
         public void AddBuff(BuffIndex buffIndex)
         {
             var def = BuffCatalog.GetBuffDef(buffIndex);
-            if (!def || (!def.canStack && HasBuff(buffIndex)))
+            if (!def)
+            {
+                throw new ArgumentOutOfRangeException(nameof(buffIndex), "no such buff in the catalog");
+            }
+            if (!def.canStack && HasBuff(buffIndex))
             {
                 return;
             }
@@ -213,6 +217,10 @@ namespace RoR2
 
         public void RemoveBuff(BuffIndex buffIndex)
         {
+            if (!BuffCatalog.GetBuffDef(buffIndex))
+            {
+                throw new ArgumentOutOfRangeException(nameof(buffIndex), "no such buff in the catalog");
+            }
             if (!HasBuff(buffIndex))
             {
                 return;
