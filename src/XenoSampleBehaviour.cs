@@ -206,7 +206,7 @@ namespace Xenologist
                     var y = SpecialPickerState.indexSkillDef(i);
                     if (x == 10)
                     {
-                        body.skillLocator.special.SetSkillOverride(gameObject, y, GenericSkill.SkillOverridePriority.Contextual);
+                        body.skillLocator.special.SetSkillOverride(gameObject, y, GenericSkill.SkillOverridePriority.Replacement);
                     }
                 }
             } 

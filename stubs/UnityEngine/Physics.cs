@@ -179,6 +179,7 @@ namespace UnityEngine
     {
         static readonly HashSet<(Collider, Collider)> touching = new HashSet<(Collider, Collider)>();
 
+        // A collider the ray starts inside is not hit.
         public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance, int layerMask)
         {
             hitInfo = default;
@@ -186,7 +187,7 @@ namespace UnityEngine
             Vector3 direction = ray.direction.normalized;
             foreach (Collider c in Colliders(layerMask))
             {
-                if (!c.isTrigger && c.Raycast(ray.origin, direction, maxDistance, 0f, out float d, out Vector3 n) && (!found || d < hitInfo.distance))
+                if (!c.isTrigger && !c.OverlapsSphere(ray.origin, 0f) && c.Raycast(ray.origin, direction, maxDistance, 0f, out float d, out Vector3 n) && (!found || d < hitInfo.distance))
                 {
                     found = true;
                     hitInfo = new RaycastHit { point = ray.origin + direction * d, normal = n, distance = d, collider = c };
