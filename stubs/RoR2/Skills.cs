@@ -196,9 +196,11 @@ namespace RoR2
             return true;
         }
 
+        // A fresh slot starts with its full stock.
         private void Awake()
         {
             Refresh();
+            stockValue = maxStock;
         }
 
         private void FixedUpdate()
