@@ -169,12 +169,6 @@ namespace BepInEx.Configuration
             }
         }
 
-        public object BoxedValue
-        {
-            get => Value;
-            set => Value = (T)value;
-        }
-
         internal void SetSilently(T stored) => value = stored;
     }
 }

@@ -76,10 +76,6 @@ namespace R2API
 
     public static class PrefabAPI
     {
-        private static readonly List<GameObject> networkPrefabList = new List<GameObject>();
-
-        public static IReadOnlyList<GameObject> networkPrefabs => networkPrefabList;
-
         // A clone that is a prefab (an asset): none of its components run.
         public static GameObject InstantiateClone(GameObject g, string nameToSet, bool registerNetwork = true)
         {
@@ -93,10 +89,6 @@ namespace R2API
 
         public static void RegisterNetworkPrefab(GameObject prefab)
         {
-            if (prefab && !networkPrefabList.Contains(prefab))
-            {
-                networkPrefabList.Add(prefab);
-            }
         }
     }
 
@@ -104,7 +96,6 @@ namespace R2API
     {
         private static readonly Dictionary<string, string> tokens = new Dictionary<string, string>();
 
-        public static IReadOnlyDictionary<string, string> Tokens => tokens;
 
         public static void Add(string key, string value) => tokens[key] = value;
 

@@ -307,11 +307,6 @@ namespace RoR2
         {
             mask |= 1u << (int)procType;
         }
-
-        public bool HasProc(ProcType procType)
-        {
-            return (mask & (1u << (int)procType)) != 0;
-        }
     }
 
     public class GlobalEventManager
@@ -327,11 +322,9 @@ namespace RoR2
         public static GlobalEventManager instance { get; } = new GlobalEventManager();
 
         private readonly List<HitRecord> enemyHits = new List<HitRecord>();
-        private readonly List<HitRecord> allHits = new List<HitRecord>();
 
-        // What OnHitEnemy / OnHitAll were given.
+        // What OnHitEnemy was given.
         public IReadOnlyList<HitRecord> hitsEnemy => enemyHits;
-        public IReadOnlyList<HitRecord> hitsAll => allHits;
 
         internal static void RaiseCharacterDeath(DamageReport report)
         {
@@ -345,7 +338,6 @@ namespace RoR2
 
         public void OnHitAll(DamageInfo damageInfo, GameObject hitObject)
         {
-            allHits.Add(new HitRecord { damageInfo = damageInfo, victim = hitObject });
         }
     }
 

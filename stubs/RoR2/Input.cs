@@ -52,9 +52,6 @@ namespace RoR2
 
         private readonly List<AimRequest> requests = new List<AimRequest>();
 
-        // The latest request still held, else Standard.
-        public AimType currentAimType => requests.Count > 0 ? requests[requests.Count - 1].aimType : AimType.Standard;
-
         public AimRequest RequestAimType(AimType aimType)
         {
             var request = new AimRequest(this, aimType);

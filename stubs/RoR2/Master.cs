@@ -107,10 +107,6 @@ namespace RoR2
             }
         }
 
-        public int GetDeployableCount(DeployableSlot slot)
-        {
-            return deployables.TryGetValue(slot, out var list) ? list.FindAll(d => d).Count : 0;
-        }
     }
 
     public class MinionOwnership : MonoBehaviour

@@ -17,7 +17,6 @@ namespace RoR2
         public EntityState state => currentState;
 
         // The state waiting for the next step, if any (read-only).
-        public EntityState pendingState => nextState;
 
         internal static EntityStateMachine FindByCustomName(GameObject gameObject, string name)
         {

@@ -16,8 +16,6 @@ namespace UnityEngine
         readonly List<string> names = new List<string>();
         readonly List<Object> assets = new List<Object>();
 
-        public IReadOnlyList<string> assetNames => names;
-
         public static AssetBundle LoadFromStream(Stream stream)
         {
             var bundle = new AssetBundle();

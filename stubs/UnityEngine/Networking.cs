@@ -97,7 +97,6 @@ namespace UnityEngine.Networking
         private static readonly Dictionary<(Type, int), CmdDelegate> commands = new Dictionary<(Type, int), CmdDelegate>();
 
         public bool isServer => NetworkServer.active;
-        public bool isClient => NetworkClient.active;
 
         public bool hasAuthority
         {

@@ -131,15 +131,7 @@ namespace UnityEngine
         [SerializeField]
         private Vector3[] positions = new Vector3[2];
 
-        public int positionCount
-        {
-            get => positions.Length;
-            set => Array.Resize(ref positions, value);
-        }
-
         public void SetPosition(int index, Vector3 position) => positions[index] = position;
-
-        public Vector3 GetPosition(int index) => positions[index];
     }
 
     public class ParticleSystemRenderer : Renderer
