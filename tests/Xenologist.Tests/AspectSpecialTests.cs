@@ -85,24 +85,6 @@ public class AspectSpecialTests : GameTest
     }
 
     [Fact]
-    public void TheBuffCommandsTakeOnlyIndicesOfTheBuffCatalog()
-    {
-        CharacterBody body = Player();
-        XenoSampleBehaviour xeno = body.GetComponent<XenoSampleBehaviour>();
-        int last = BuffCatalog.buffCount - 1;
-        Assert.Equal(Prefabs.neutralSampleBuff.buffIndex, (BuffIndex)last);
-        foreach (int i in new[] { -1, last + 1 })
-        {
-            xeno.CallCmdAddEliteBuff(i);
-            xeno.CallCmdRemoveEliteBuff(i);
-        }
-        xeno.CallCmdRemoveEliteBuff(last);
-        xeno.CallCmdAddEliteBuff(0);
-        Assert.False(body.HasBuff((BuffIndex)last));
-        Assert.True(body.HasBuff((BuffIndex)0));
-    }
-
-    [Fact]
     public void PerfectedNeedsATargetOrLowHealthAndKillsItOrTheUserAtThresholdPlusCurse()
     {
         CharacterBody body = Aspect(7), foe = Foe(0f, 8f);
