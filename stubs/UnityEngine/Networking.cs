@@ -61,11 +61,6 @@ namespace UnityEngine.Networking
         }
     }
 
-    public static class NetworkClient
-    {
-        public static bool active => true;
-    }
-
     public class NetworkIdentity : MonoBehaviour
     {
         public bool localPlayerAuthority;
