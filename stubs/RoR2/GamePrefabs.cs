@@ -51,7 +51,6 @@ namespace RoR2
             ["RoR2/DLC1/EliteEarth/AffixEarthHealExplosion.prefab"] = () => Effect("AffixEarthHealExplosion", 2f, "Nova Sphere", "LightShafts"),
             ["RoR2/Base/Nullifier/NullifierDeathBombGhost.prefab"] = NullifierDeathBombGhost,
             ["RoR2/Base/Tooth/HealPack.prefab"] = HealPack,
-            ["Prefabs/CharacterBodies/CommandoBody"] = CommandoBody,
         };
 
         internal static object Load(string key, Type type)
@@ -430,19 +429,6 @@ namespace RoR2
         {
             GameObject root = Root("HealPack", typeof(NetworkIdentity), typeof(TeamFilter));
             Child(root, "HealthPickup", typeof(HealthPickup));
-            return root;
-        }
-
-        static GameObject CommandoBody()
-        {
-            GameObject root = Root("CommandoBody", typeof(CharacterBody), typeof(ModelLocator));
-            GameObject modelBase = Child(root, "ModelBase");
-            GameObject model = Child(modelBase, "mdlCommando", typeof(CharacterModel));
-            var mesh = Get<Renderer>(Child(model, "CommandoMesh", typeof(SkinnedMeshRenderer)));
-            Get<CharacterModel>(model).baseRendererInfos = new[] { new CharacterModel.RendererInfo { renderer = mesh, defaultMaterial = mesh.material } };
-            var locator = Get<ModelLocator>(root);
-            locator.modelBaseTransform = modelBase.transform;
-            locator.modelTransform = model.transform;
             return root;
         }
     }
