@@ -158,21 +158,9 @@ namespace UnityEngine
         }
     }
 
-    /// <summary>A unit box scaled by the object's scale, axis-aligned.</summary>
-    public class MeshCollider : Collider
+    /// <summary>A mesh is treated as a unit box scaled by the object's scale, axis-aligned.</summary>
+    public class MeshCollider : BoxCollider
     {
-        internal override Vector3 ClosestPoint(Vector3 p)
-        {
-            Geometry.Box(this, out Vector3 min, out Vector3 max);
-            return Geometry.ClampToBox(p, min, max);
-        }
-
-        internal override bool OverlapsBox(Vector3 min, Vector3 max) => Geometry.BoxesOverlap(this, min, max);
-
-        internal override bool Raycast(Vector3 origin, Vector3 direction, float maxDistance, float inflate, out float distance, out Vector3 normal)
-        {
-            return Geometry.RaycastBox(this, origin, direction, maxDistance, inflate, out distance, out normal);
-        }
     }
 
     public static class Physics
