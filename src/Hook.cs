@@ -278,7 +278,7 @@ namespace Xenologist
                         // perfected scan. Index 7 matches lunar and shopkeeper samples.
                         if (self.body.HasBuff(Prefabs.perfectedScan) || attackBody.HasBuff(Prefabs.perfectedScan))
                         {
-                            damageInfo.damage *= Configs.utilityPerfectedDMGMult.Value * attackSample.sampleCount[7];
+                            damageInfo.damage *= 1 + Configs.utilityPerfectedDMGMult.Value * attackSample.sampleCount[7];
                         }
                         // Only hits that are not already critical get the extra roll. The chance
                         // is the sample count times the config value, so 3 samples at 0.1 give

@@ -231,8 +231,7 @@ namespace Xenologist
             SECONDARY5DESCRIPTION = "Stops in place at the end of its range for <style=cIsUtility>" + Configs.secondaryMalachiteStopDuration.Value + "s</style>, additionally firing a spike every <style=cIsDamage>" + Configs.secondaryMalachiteFireDelay.Value + "s</style> at the closest enemy for <style=cIsDamage>" + Configs.secondaryMalachiteDamage.Value.Mult(100) + "% damage</style> per sample.";
             SECONDARY6DESCRIPTION = "Draws enemies within <style=cIsUtility>" + Configs.secondaryCelestinePullRadius.Value + "m</style> per sample into its center.";
             SECONDARY7DESCRIPTION = "Rain down a meteor every <style=cIsUtility>" + Configs.secondaryPerfectedFireDelay.Value + "s</style> for <style=cIsDamage>" + Configs.secondaryPerfectedDamage.Value.Mult(100) + "% damage</style>.";
-            // This count is read from a primary config entry, not a secondary one.
-            SECONDARY8DESCRIPTION = "Striking an enemy causes it to disappear and strike the enemy again <style=cIsUtility>" + Configs.primaryVoidtouchedKODamage.Value + "</style> times.";
+            SECONDARY8DESCRIPTION = "Striking an enemy causes it to disappear and strike the enemy again <style=cIsUtility>" + Configs.secondaryVoidtouchedHitCount.Value + "</style> times.";
 
             UTILITY0DESCRIPTION = "Grants <style=cIsDamage>" + Configs.utilityNeutralCrit.Value.Mult(100) + "% critical chance</style> per sample against the marked enemy.";
             UTILITY1DESCRIPTION = "Once per scan, when the scanned enemy is ignited, inflict an additional stack for <style=cIsDamage>" + Configs.utilityBlazingDamage.Value.Mult(100) + "% damage</style> per sample.";

@@ -99,7 +99,7 @@ namespace Xenologist
                     isCrit = RollCrit(),
                     radius = 3f,
                     smartCollision = true,
-                    damageType = DamageTypeCombo.GenericSpecial | (DamageTypeCombo)DamageType.BypassBlock,
+                    damageType = DamageTypeCombo.GenericSpecial | (DamageTypeCombo)DamageType.IgniteOnHit,
                     maxDistance = 25f
 
                 }.Fire();

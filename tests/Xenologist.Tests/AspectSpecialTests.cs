@@ -140,7 +140,9 @@ public class AspectSpecialTests : GameTest
         Assert.Equal(1, cone.childCount);
         Assert.False(body.GetComponent<XenoSampleBehaviour>().canExecute);
         World.Step(80);
-        Assert.InRange(Lost(near) / (body.damage * specialBlazingDamage.Value), specialBlazingHitCount.Value - 1, specialBlazingHitCount.Value);
+        var burns = near.GetComponent<DotController>().dotStacks;
+        Assert.InRange(burns.Count, specialBlazingHitCount.Value - 1, specialBlazingHitCount.Value);
+        Assert.All(burns, b => Assert.Equal(specialBlazingBurnDamage.Value * 10, b.damageMultiplier, 3));
         Assert.Equal(0f, Lost(far));
     }
 

@@ -123,15 +123,16 @@ namespace Xenologist.Tests
         [Fact]
         public void PerfectedScanOnEitherSideMultipliesHits()
         {
-            Spawn(7, 7, 0, 0, 0);
-            float scanned = 10f * 0.5f * 4;
+            Spawn(7, 0, 0, 0, 0, 0, 0, 0, 0, 0);
             Assert.Equal(10f, Hit(player));
             monster.AddTimedBuff(perfectedScan, 5f);
-            Assert.Equal(scanned, Hit(player));
+            Assert.Equal(15f, Hit(player));
             Assert.Equal(10f, Hit(other));
             monster.ClearTimedBuffs(perfectedScan);
             player.AddTimedBuff(perfectedScan, 5f);
-            Assert.Equal(scanned, Hit(player));
+            Assert.Equal(15f, Hit(player));
+            SetSamples(player, 0);
+            Assert.Equal(10f, Hit(player));
         }
 
         [Fact]

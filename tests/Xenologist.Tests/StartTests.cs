@@ -39,6 +39,7 @@ namespace Xenologist.Tests
             string other = Path.Combine(ConfigPath, "edited");
             Directory.CreateDirectory(Path.Combine(other, "Xenologist"));
             File.WriteAllText(Path.Combine(other, "Xenologist", "Primary.cfg"), "[Neutral Damage Reduction]\nValue = 0.2\n");
+            File.WriteAllText(Path.Combine(other, "Xenologist", "Secondary.cfg"), "[Voidtouched Hit Count]\nValue = 2\n");
             try
             {
                 BepInEx.Paths.ConfigPath = other;
@@ -46,6 +47,7 @@ namespace Xenologist.Tests
                 MainPlugin.CreateStrings();
                 Assert.Equal(0.2f, Configs.primaryNeutralDamageReduction.Value);
                 Assert.StartsWith("Damage reduced by <style=cIsDamage>20%</style>", MainPlugin.PRIMARY0DESCRIPTION);
+                Assert.EndsWith("again <style=cIsUtility>2</style> times.", MainPlugin.SECONDARY8DESCRIPTION);
             }
             finally
             {
