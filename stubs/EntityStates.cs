@@ -107,7 +107,7 @@ namespace EntityStates
             Animator animator = GetModelAnimator();
             if (animator)
             {
-                animator.Play(layerName, animationStateName, 0f, 0f);
+                animator.Play(animationStateName, 0f);
             }
         }
 
@@ -116,7 +116,7 @@ namespace EntityStates
             Animator animator = GetModelAnimator();
             if (animator)
             {
-                animator.Play(layerName, animationStateName, duration, transitionDuration);
+                animator.Play(animationStateName, duration);
             }
         }
 
@@ -125,7 +125,7 @@ namespace EntityStates
             Animator animator = GetModelAnimator();
             if (animator)
             {
-                animator.Play(layerName, animationStateName, 0f, crossfadeDuration);
+                animator.Play(animationStateName, 0f);
             }
         }
 
@@ -134,7 +134,7 @@ namespace EntityStates
             Animator animator = GetModelAnimator();
             if (animator)
             {
-                animator.Play(layerName, animationStateName, duration, crossfadeDuration);
+                animator.Play(animationStateName, duration);
             }
         }
 

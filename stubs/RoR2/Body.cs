@@ -397,15 +397,33 @@ namespace RoR2
 
         public KinematicCharacterMotor Motor => motor ?? (motor = new KinematicCharacterMotor(this));
 
+        // The pull while airborne, and how fast the ground's friction slows a body pushed along it.
+        private const float gravity = 30f;
+        private const float friction = 40f;
+
+        // Root motion, then velocity, with gravity while airborne; the ground is flat at y = 0.
         private void FixedUpdate()
         {
-            // No gravity, no collision: root motion, then velocity.
             transform.position += rootMotion;
             rootMotion = Vector3.zero;
-            transform.position += velocity * Time.fixedDeltaTime;
-            if (velocity.y > 0f)
+            if (velocity.y > 0f || transform.position.y > 0f)
             {
                 isGrounded = false;
+            }
+            if (!isGrounded)
+            {
+                velocity.y -= gravity * Time.fixedDeltaTime;
+            }
+            transform.position += velocity * Time.fixedDeltaTime;
+            if (!isGrounded && transform.position.y <= 0f && velocity.y <= 0f)
+            {
+                isGrounded = true;
+                transform.position = new Vector3(transform.position.x, 0f, transform.position.z);
+            }
+            if (isGrounded)
+            {
+                var along = new Vector3(velocity.x, 0f, velocity.z);
+                velocity = along * (Mathf.Max(0f, along.magnitude - friction * Time.fixedDeltaTime) / Mathf.Max(along.magnitude, 1e-6f));
             }
         }
     }

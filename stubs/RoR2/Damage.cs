@@ -114,6 +114,11 @@ namespace RoR2
             {
                 TakeDamageForce(damageInfo.force);
             }
+            var stateOnHurt = GetComponent<SetStateOnHurt>();
+            if (alive && stateOnHurt && (damageInfo.damageType & DamageType.Freeze2s) != DamageType.Generic)
+            {
+                stateOnHurt.SetFrozen(2f);
+            }
             if (!alive)
             {
                 Die(damageInfo);

@@ -181,7 +181,7 @@ namespace RoR2
             GameObject root = Root("HuntressBody", typeof(NetworkIdentity), typeof(CharacterBody), typeof(HealthComponent), typeof(ModelLocator),
                 typeof(EntityStateMachine), typeof(EntityStateMachine), typeof(CharacterDeathBehavior), typeof(NetworkStateMachine),
                 typeof(SkillLocator), typeof(GenericSkill), typeof(GenericSkill), typeof(GenericSkill), typeof(GenericSkill),
-                typeof(HuntressTracker), typeof(CharacterMotor), typeof(InputBankTest), typeof(TeamComponent), typeof(CameraTargetParams));
+                typeof(HuntressTracker), typeof(CharacterMotor), typeof(InputBankTest), typeof(TeamComponent), typeof(CameraTargetParams), typeof(SetStateOnHurt));
             Stats(Get<CharacterBody>(root), 90f, 1f, 12f, 7f);
             Get<HealthComponent>(root).health = 90f;
 
@@ -205,6 +205,7 @@ namespace RoR2
             var locator = Get<ModelLocator>(root);
             locator.modelBaseTransform = modelBase.transform;
             locator.modelTransform = model.transform;
+            Get<Animator>(model).fireCurveStates = new[] { "FireSeekingShot", "ThrowGlaive" };
 
             var bow = Get<Renderer>(Child(model, "BowMesh", typeof(SkinnedMeshRenderer)));
             var mesh = Get<Renderer>(Child(model, "HuntressMesh", typeof(SkinnedMeshRenderer)));
@@ -229,11 +230,12 @@ namespace RoR2
             return root;
         }
 
+        // A flyer: it has no character motor, so it does not fall.
         static GameObject Drone2Body()
         {
             GameObject root = Root("Drone2Body", typeof(NetworkIdentity), typeof(CharacterBody), typeof(HealthComponent), typeof(TeamComponent),
                 typeof(ModelLocator), typeof(SkillLocator), typeof(GenericSkill), typeof(EntityStateMachine), typeof(EntityStateMachine),
-                typeof(InputBankTest), typeof(CharacterMotor));
+                typeof(InputBankTest));
             Stats(Get<CharacterBody>(root), 150f, 1f, 10f, 17f);
             Get<HealthComponent>(root).health = 150f;
             EntityStateMachine[] machines = root.GetComponents<EntityStateMachine>();

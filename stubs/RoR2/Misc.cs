@@ -52,6 +52,30 @@ namespace RoR2
     public class ModelSkinController : MonoBehaviour
     {
         public SkinDef[] skins;
+
+        // Applies the first skin when the model wakes: its renderer infos, each renderer found on this copy of the
+        // model by its path under the skin's root.
+        private void Awake()
+        {
+            if (skins == null || skins.Length == 0)
+            {
+                return;
+            }
+            SkinDef skin = skins[0];
+            var infos = new CharacterModel.RendererInfo[skin.rendererInfos.Length];
+            for (int i = 0; i < infos.Length; i++)
+            {
+                infos[i] = skin.rendererInfos[i];
+                infos[i].renderer = Find(infos[i].renderer.transform, skin.rootObject.transform).GetComponent<Renderer>();
+            }
+            GetComponent<CharacterModel>().baseRendererInfos = infos;
+        }
+
+        // The transform at the same child indices under this model as the given one under the skin's root.
+        private Transform Find(Transform part, Transform root)
+        {
+            return part == root ? transform : Find(part.parent, root).GetChild(part.GetSiblingIndex());
+        }
     }
 
     public class SkinDef : ScriptableObject

@@ -6,29 +6,29 @@ namespace UnityEngine
 {
     public class Animator : Behaviour
     {
-        private readonly Dictionary<string, float> floats = new Dictionary<string, float>();
+        // The states whose animation carries a fire curve, read as "<state>.fire" (the game's model sets them).
+        [SerializeField]
+        internal string[] fireCurveStates = Array.Empty<string>();
 
-        // The last state asked for (plain data: nothing is animated).
-        public string layerName { get; private set; }
-        public string stateName { get; private set; }
-        public float stateDuration { get; private set; }
-        public float transitionDuration { get; private set; }
+        // Each fire curve's last play: when its state started and how long it lasts.
+        private readonly Dictionary<string, (float start, float duration)> fireCurves = new Dictionary<string, (float start, float duration)>();
 
-        // Float parameters: GetFloat returns what SetFloat (the game's part, as an animation would) last set.
-        public float GetFloat(string name) => floats.TryGetValue(name, out float value) ? value : 0f;
+        // The share of its state's duration after which a fire curve rises.
+        private const float fireShare = 0.5f;
 
-        public void SetFloat(string name, float value)
+        // A fire curve reads 0 when its state starts playing and 1 once the state has played its share.
+        public float GetFloat(string name)
         {
-            floats[name] = value;
+            return fireCurves.TryGetValue(name, out var play) && Time.time - play.start >= play.duration * fireShare ? 1f : 0f;
         }
 
-        // Records the state the game's code asked this animator to play.
-        internal void Play(string layer, string state, float duration, float transition)
+        // A state the game's code asked this animator to play; a fresh play starts its fire curve again.
+        internal void Play(string state, float duration)
         {
-            layerName = layer;
-            stateName = state;
-            stateDuration = duration;
-            transitionDuration = transition;
+            if (Array.IndexOf(fireCurveStates, state) >= 0)
+            {
+                fireCurves[state + ".fire"] = (Time.time, duration);
+            }
         }
     }
 

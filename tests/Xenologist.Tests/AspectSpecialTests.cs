@@ -118,8 +118,7 @@ public class AspectSpecialTests : GameTest
     {
         CharacterBody body = Player();
         CharacterBody[] foes = { Foe(0f, 8f), Foe(0f, 16f) };
-        body.modelLocator.modelTransform.GetComponent<Animator>().SetFloat("FireSeekingShot.fire", 1f);
-        Press(body, 3);
+        Press(body, 12);
         foreach (CharacterBody foe in foes)
         {
             DamageInfo info = foe.healthComponent.lastDamageInfo;
@@ -170,7 +169,7 @@ public class AspectSpecialTests : GameTest
         body.inputBank.skill4.down = false;
         World.Step(2);
         Assert.Equal(body.damage * specialGlacialDamage.Value, Lost(foe), 2);
-        Assert.NotEqual(DamageType.Generic, foe.healthComponent.lastDamageInfo.damageType & DamageType.Freeze2s);
+        Assert.InRange(foe.GetComponent<SetStateOnHurt>().frozenTimer, 1.95f, 2f);
         Assert.Same(body.gameObject, body.healthComponent.lastDamageInfo.attacker);
         Assert.Equal(0f, Lost(behind));
     }
@@ -197,12 +196,13 @@ public class AspectSpecialTests : GameTest
         Assert.Same(body, dot.attacker);
         Assert.True(foe.characterMotor.velocity.z > 0f && !foe.characterMotor.isGrounded);
         Assert.False(far.GetComponent<SpecialMalachiteDotBehaviour>());
-        World.Step(25);
-        float tick = body.damage * specialMalachiteDamage.Value;
-        Assert.InRange(Lost(foe) / tick, 4f, 5f);
-        foe.characterMotor.velocity = Vector3.zero;
-        foe.characterMotor.isGrounded = true;
+        for (int i = 0; i < 200 && !foe.characterMotor.isGrounded; i++)
+            World.Step(1);
+        Assert.True(foe.characterMotor.isGrounded);
+        float lost = Lost(foe);
+        Assert.True(lost >= body.damage * specialMalachiteDamage.Value * 5);
         World.Step(10);
+        Assert.Equal(lost, Lost(foe));
         Assert.False(dot);
     }
 

@@ -36,7 +36,13 @@ namespace Xenologist.Tests
             Light light = display.GetComponentInChildren<Light>();
             Assert.Equal((10f, 50f, LightType.Point), (light.range, light.intensity, light.type));
             Assert.Same(model, model.GetComponent<DisplayBehaviour>().model);
-            Assert.All(model.baseRendererInfos, info => Assert.Same(info.defaultMaterial, info.renderer.material));
+            Assert.Equal(4, model.baseRendererInfos.Length);
+            Assert.All(model.baseRendererInfos, info =>
+            {
+                Assert.Same(model, info.renderer.GetComponentInParent<CharacterModel>());
+                Assert.Equal("xeno_d", info.renderer.material.mainTexture.name);
+                Assert.Same(info.defaultMaterial, info.renderer.material);
+            });
         }
 
         [Fact]

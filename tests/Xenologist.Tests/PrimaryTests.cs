@@ -22,8 +22,10 @@ namespace Xenologist.Tests
             World.Step(3);
             // No shot before the fire curve rises.
             Assert.Empty(All<ProjectileController>());
-            Animator(player).SetFloat("FireSeekingShot.fire", 1f);
-            World.Step(1);
+            for (int i = 0; i < 20 && All<ProjectileController>().Length == 0; i++)
+            {
+                World.Step(1);
+            }
             var syringe = Assert.Single(All<ProjectileController>());
             Assert.Equal(player.inputBank.aimOrigin, syringe.transform.position);
             Assert.Same(Prefabs.syringeProjectileGhostBlazing, syringe.ghostPrefab);
@@ -43,9 +45,11 @@ namespace Xenologist.Tests
             Shoot(player, enemy.corePosition, 1);
             float damage = player.damage * Configs.primaryBaseDamage.Value * (1f - Configs.primaryNeutralDamageReduction.Value * 9);
             float duration = 1f / Configs.primaryBaseFireCount.Value / (player.attackSpeed + Configs.primaryNeutralSpeedIncrease.Value * 9);
-            Assert.Equal(duration, Animator(player).stateDuration, 4);
+            var weapon = player.GetComponents<EntityStateMachine>().First(m => m.customName == "Weapon");
+            var shot = weapon.state;
             SetSamples(player, 0);
             World.Step(15);
+            Assert.InRange(shot.fixedAge, duration, duration + 0.021f);
             Assert.Equal(damage, Lost(enemy), 3);
             Assert.Null(enemy.GetComponent<DotController>());
         }
@@ -193,8 +197,6 @@ namespace Xenologist.Tests
 
         static int[] Ring(int type, int count) => Enumerable.Range(0, 10).Select(i => i < count ? type : 0).ToArray();
 
-        static Animator Animator(CharacterBody body) => body.modelLocator.modelTransform.GetComponent<Animator>();
-
         static float Lost(CharacterBody body) => body.healthComponent.fullHealth - body.healthComponent.health;
 
         static CharacterBody Player()
@@ -212,12 +214,10 @@ namespace Xenologist.Tests
         // Holds the primary until a new shot is fired at the point, then lets it fly.
         static void Shoot(CharacterBody player, Vector3 at, int fly = 15)
         {
-            var weapon = player.GetComponents<EntityStateMachine>().First(m => m.customName == "Weapon");
-            var old = weapon.state;
+            var before = All<ProjectileController>();
             player.inputBank.aimDirection = (at - player.inputBank.aimOrigin).normalized;
-            Animator(player).SetFloat("FireSeekingShot.fire", 1f);
             player.inputBank.skill1.down = true;
-            for (int i = 0; i < 40 && (weapon.state == old || !(weapon.state is Primary)); i++)
+            for (int i = 0; i < 40 && !All<ProjectileController>().Except(before).Any(); i++)
             {
                 World.Step(1);
             }

@@ -42,8 +42,10 @@ namespace Xenologist.Tests
             World.Step(2);
             Assert.IsType<Secondary>(Machine(body).state);
             Assert.False(body.skillLocator.primary.CanExecute());
-            body.modelLocator.modelTransform.GetComponent<Animator>().SetFloat("ThrowGlaive.fire", 1f);
-            World.Step(2);
+            for (int i = 0; i < 40 && Machine(body).state is Secondary; i++)
+            {
+                World.Step(1);
+            }
             body.inputBank.skill2.down = false;
             World.Step(1);
             Assert.True(body.skillLocator.primary.CanExecute());
@@ -86,15 +88,15 @@ namespace Xenologist.Tests
             Assert.Equal(1f + secondaryGlacialLifetimeMult.Value * 4, rang.boomerang.transitionDuration, 3);
             Assert.Equal(body.damage * secondaryBaseDamage.Value, rang.GetComponent<ProjectileDamage>().damage, 3);
             Assert.Equal(new[] { 0, 2, 3 }, rang.sampleModifiers);
-            Assert.InRange(body.skillLocator.secondary.cooldownRemaining, 10f - 2f - 0.1f, 10f - 2f);
+            Assert.InRange(body.skillLocator.secondary.cooldownRemaining, 10f - 2f - 0.4f, 10f - 2f);
             float health = enemy.healthComponent.health;
             Recall(body);
+            Assert.True(body.characterMotor.velocity.y > 0f);
             Assert.Equal(ideal, rang.boomerang.travelSpeed, 3);
             Assert.Equal("secondary2", body.skillLocator.secondary.skillDef.icon.name);
             float dash = rang.transform.position.z * secondaryOverloadingDashMult.Value * 4;
             World.Step(24);
             Assert.InRange(body.transform.position.z, dash * 0.9f, dash * 1.1f);
-            Assert.Equal(5f, body.characterMotor.velocity.y);
             Assert.Equal(health - body.damage * secondaryOverloadingDashDamageMult.Value, enemy.healthComponent.health, 2);
             World.Step(2);
             Assert.Equal("secondary", body.skillLocator.secondary.skillDef.icon.name);

@@ -180,7 +180,7 @@ namespace Xenologist.Tests
                 With(Configs.utilityGlacialFreezeChance, chance, () =>
                 {
                     Setup(new[] { 3 });
-                    var freeze = enemy.gameObject.AddComponent<SetStateOnHurt>();
+                    var freeze = enemy.GetComponent<SetStateOnHurt>();
                     Press();
                     Assert.InRange(freeze.frozenTimer, chance * 2.9f, chance * 3f);
                     World.Step(255);
