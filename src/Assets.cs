@@ -13,12 +13,9 @@ namespace Xenologist
 
         internal static void PopulateAssets()
         {
-            if (MainAssetBundle == null)
+            using (var stream = Assembly.GetExecutingAssembly().GetManifestResourceStream("Xenologist.xenologist.bundle"))
             {
-                using (var stream = Assembly.GetExecutingAssembly().GetManifestResourceStream("Xenologist.xenologist.bundle"))
-                {
-                    MainAssetBundle = AssetBundle.LoadFromStream(stream);
-                }
+                MainAssetBundle = AssetBundle.LoadFromStream(stream);
             }
         }
     }

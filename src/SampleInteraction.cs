@@ -11,18 +11,11 @@ namespace Xenologist
     class SampleInteraction : NetworkBehaviour
     {
         /// <summary>
-        /// The sample indices, in the same 0 to 8 order as the aspect prefixes in MainPlugin.
+        /// Sample indices by name, in the same 0 to 8 order as the aspect prefixes in MainPlugin.
         /// </summary>
         public static class SampleIdentifier
         {
-            public const int Neutral_Sample = 0;
-            public const int Blazing_Sample = 1;
-            public const int Overloading_Sample = 2;
-            public const int Glacial_Sample = 3;
             public const int Mending_Sample = 4;
-            public const int Malachite_Sample = 5;
-            public const int Celestine_Sample = 6;
-            public const int Perfected_Sample = 7;
             public const int Voidtouched_Sample = 8;
         }
 

@@ -1,6 +1,5 @@
 using EntityStates;
 using JetBrains.Annotations;
-using Mono.Cecil.Cil;
 using R2API;
 using RoR2;
 using RoR2.Skills;

@@ -17,15 +17,8 @@ namespace BepInEx
     [AttributeUsage(AttributeTargets.Class)]
     public class BepInPlugin : Attribute
     {
-        public string GUID { get; }
-        public string Name { get; }
-        public string Version { get; }
-
         public BepInPlugin(string GUID, string Name, string Version)
         {
-            this.GUID = GUID;
-            this.Name = Name;
-            this.Version = Version;
         }
     }
 
@@ -39,13 +32,8 @@ namespace BepInEx
             SoftDependency = 2,
         }
 
-        public string DependencyGUID { get; }
-        public DependencyFlags Flags { get; }
-
         public BepInDependency(string DependencyGUID, DependencyFlags Flags = DependencyFlags.HardDependency)
         {
-            this.DependencyGUID = DependencyGUID;
-            this.Flags = Flags;
         }
     }
 
@@ -83,7 +71,7 @@ namespace BepInEx.Configuration
             {
                 return same;
             }
-            var entry = new ConfigEntry<T>(this, section, key, defaultValue, description);
+            var entry = new ConfigEntry<T>(this, section, key, defaultValue);
             entries[(section, key)] = entry;
             string stored = data.Sections.ContainsSection(section) && data[section].ContainsKey(key) ? data[section][key] : null;
             if (stored != null && TryParse(stored, out T value))
@@ -145,16 +133,12 @@ namespace BepInEx.Configuration
 
         public string Section { get; }
         public string Key { get; }
-        public string Description { get; }
-        public T DefaultValue { get; }
 
-        internal ConfigEntry(ConfigFile file, string section, string key, T defaultValue, string description)
+        internal ConfigEntry(ConfigFile file, string section, string key, T defaultValue)
         {
             this.file = file;
             Section = section;
             Key = key;
-            DefaultValue = defaultValue;
-            Description = description;
             value = defaultValue;
         }
 

@@ -145,12 +145,6 @@ namespace EntityStates
     {
         public float attackSpeedStat = 1f;
         public float damageStat;
-        public float critStat;
-        public float moveSpeedStat;
-
-        // Seconds left of aim mode, and the last recoil asked for.
-        public float aimModeTimer { get; private set; }
-        public (float verticalMin, float verticalMax, float horizontalMin, float horizontalMax) lastRecoil { get; private set; }
 
         public override void OnEnter()
         {
@@ -160,15 +154,7 @@ namespace EntityStates
             {
                 attackSpeedStat = body.attackSpeed;
                 damageStat = body.damage;
-                critStat = body.crit;
-                moveSpeedStat = body.moveSpeed;
             }
-        }
-
-        public override void FixedUpdate()
-        {
-            base.FixedUpdate();
-            aimModeTimer = Mathf.Max(0f, aimModeTimer - Time.fixedDeltaTime);
         }
 
         public bool RollCrit()
@@ -179,12 +165,10 @@ namespace EntityStates
 
         public void StartAimMode(float duration, bool snap)
         {
-            aimModeTimer = Mathf.Max(aimModeTimer, duration);
         }
 
         public void AddRecoil(float verticalMin, float verticalMax, float horizontalMin, float horizontalMax)
         {
-            lastRecoil = (verticalMin, verticalMax, horizontalMin, horizontalMax);
         }
 
         public void SmallHop(CharacterMotor motor, float verticalSpeed)

@@ -7,8 +7,6 @@ namespace Rewired.ComponentControls.Effects
     {
         public enum Speed
         {
-            Stopped,
-            Slow,
             Fast,
         }
 
@@ -23,18 +21,13 @@ namespace Rewired.ComponentControls.Effects
         }
 
         public Speed speed;
-        public float slowRotationSpeed;
         public float fastRotationSpeed;
         public RotationAxis rotateAroundAxis;
 
         // Degrees per second about the chosen local axis.
         private void Update()
         {
-            float degreesPerSecond = speed == Speed.Fast ? fastRotationSpeed : speed == Speed.Slow ? slowRotationSpeed : 0f;
-            if (degreesPerSecond != 0f)
-            {
-                transform.localRotation = transform.localRotation * Quaternion.AngleAxis(degreesPerSecond * Time.deltaTime, Axis());
-            }
+            transform.localRotation = transform.localRotation * Quaternion.AngleAxis(fastRotationSpeed * Time.deltaTime, Axis());
         }
 
         private Vector3 Axis()

@@ -28,7 +28,6 @@ namespace R2API
         public static IReadOnlyList<SkillDef> skillDefs => skillDefList;
         public static IReadOnlyList<SkillFamily> skillFamilies => skillFamilyList;
         public static IReadOnlyList<BuffDef> buffDefs => buffDefList;
-        public static IReadOnlyList<GameObject> effects => effectList;
         public static IReadOnlyList<GameObject> projectiles => projectileList;
         public static IReadOnlyList<Type> entityStates => entityStateList;
 
@@ -96,7 +95,6 @@ namespace R2API
     {
         private static readonly Dictionary<string, string> tokens = new Dictionary<string, string>();
 
-
         public static void Add(string key, string value) => tokens[key] = value;
 
         // The text for a token, or the token itself when none was added.
@@ -131,16 +129,8 @@ namespace R2API
         {
             SkinDef def = ScriptableObject.CreateInstance<SkinDef>();
             def.name = skin.Name;
-            def.baseSkins = skin.BaseSkins;
-            def.icon = skin.Icon;
-            def.nameToken = skin.NameToken;
-            def.unlockableDef = skin.UnlockableDef;
             def.rootObject = skin.RootObject;
             def.rendererInfos = skin.RendererInfos;
-            def.meshReplacements = skin.MeshReplacements;
-            def.gameObjectActivations = skin.GameObjectActivations;
-            def.projectileGhostReplacements = skin.ProjectileGhostReplacements;
-            def.minionSkinReplacements = skin.MinionSkinReplacements;
             return def;
         }
     }
@@ -163,13 +153,8 @@ namespace R2API.Utils
     [AttributeUsage(AttributeTargets.Assembly | AttributeTargets.Class)]
     public class NetworkCompatibility : Attribute
     {
-        public CompatibilityLevel CompatibilityLevel { get; }
-        public VersionStrictness VersionStrictness { get; }
-
         public NetworkCompatibility(CompatibilityLevel compatibility = CompatibilityLevel.EveryoneMustHaveMod, VersionStrictness versionStrictness = VersionStrictness.EveryoneNeedSameModVersion)
         {
-            CompatibilityLevel = compatibility;
-            VersionStrictness = versionStrictness;
         }
     }
 

@@ -18,9 +18,8 @@ namespace RoR2.CharacterAI
         // The master's "AI" state machine (added with a Wander main state when the master has none).
         public EntityStateMachine stateMachine { get; private set; }
 
-        // What the AI was last told: its goal and its skill driver choice (read-only).
+        // What the AI was last told: its goal (read-only).
         public Vector3? goalPosition { get; private set; }
-        public SkillDriverEvaluation skillDriverEvaluation { get; private set; }
 
         public CharacterMaster master => GetComponent<CharacterMaster>();
         public CharacterBody body => master ? master.GetBody() : null;
@@ -33,7 +32,6 @@ namespace RoR2.CharacterAI
 
         public void BeginSkillDriver(SkillDriverEvaluation evaluation)
         {
-            skillDriverEvaluation = evaluation;
         }
 
         // Takes the nearest living body of another team when there is no current enemy.

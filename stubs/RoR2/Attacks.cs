@@ -541,12 +541,10 @@ namespace RoR2
     public class NetworkedBodyAttachment : MonoBehaviour
     {
         public GameObject attachedBodyObject;
-        public CharacterBody attachedBody;
 
         public void AttachToGameObjectAndSpawn(GameObject newAttachedBodyObject)
         {
             attachedBodyObject = newAttachedBodyObject;
-            attachedBody = newAttachedBodyObject.GetComponent<CharacterBody>();
             transform.SetParent(newAttachedBodyObject.transform, false);
             transform.localPosition = Vector3.zero;
             transform.localRotation = Quaternion.identity;

@@ -382,7 +382,6 @@ namespace RoR2
 
     public class HurtBoxGroup : MonoBehaviour
     {
-        public HurtBox[] hurtBoxes = Array.Empty<HurtBox>();
         public HurtBox mainHurtBox;
     }
 
@@ -472,7 +471,6 @@ namespace RoR2
 
     public class RoR2Application
     {
-        // Settable so the example and tests can seed it.
         public static Xoroshiro128Plus rng = new Xoroshiro128Plus(1234567UL);
     }
 

@@ -18,9 +18,8 @@ namespace RoR2
 
         private bool statsApplied;
 
-        // What the last accepted hit did, for the host to read.
+        // The last accepted hit.
         public DamageInfo lastDamageInfo { get; private set; }
-        public float lastDamageDealt { get; private set; }
 
         public CharacterBody body => GetComponent<CharacterBody>();
         public bool alive => health > 0f;
@@ -99,7 +98,6 @@ namespace RoR2
             amount = Mathf.Max(0f, amount);
 
             lastDamageInfo = damageInfo;
-            lastDamageDealt = amount;
 
             float rest = amount;
             float fromBarrier = Mathf.Min(barrier, rest);
@@ -204,7 +202,6 @@ namespace RoR2
         public DamageInfo damageInfo;
         public CharacterBody victimBody;
         public GameObject attacker;
-        public CharacterBody attackerBody;
         public TeamIndex attackerTeamIndex;
 
         public DamageReport(DamageInfo damageInfo, HealthComponent victim)
@@ -212,7 +209,6 @@ namespace RoR2
             this.damageInfo = damageInfo;
             victimBody = victim ? victim.body : null;
             attacker = damageInfo.attacker ? damageInfo.attacker : null;
-            attackerBody = attacker ? attacker.GetComponent<CharacterBody>() : null;
             attackerTeamIndex = TeamComponent.GetObjectTeam(attacker);
         }
     }

@@ -140,11 +140,8 @@ namespace RoR2
 
         private float age;
 
-        public CharacterModel characterModel { get; private set; }
-
         public void AddToCharacerModel(CharacterModel model)
         {
-            characterModel = model;
         }
 
         private void Update()

@@ -223,10 +223,7 @@ namespace RoR2
             Child(model, "HuntressScarfMesh");
             Child(model, "ArrowDisplay");
 
-            HurtBox hurtBox = Hurtbox(model, "TempHurtbox", root, 0.8f);
-            var group = Get<HurtBoxGroup>(model);
-            group.mainHurtBox = hurtBox;
-            group.hurtBoxes = new[] { hurtBox };
+            Get<HurtBoxGroup>(model).mainHurtBox = Hurtbox(model, "TempHurtbox", root, 0.8f);
             return root;
         }
 

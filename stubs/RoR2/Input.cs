@@ -50,29 +50,15 @@ namespace RoR2
             Aura
         }
 
-        private readonly List<AimRequest> requests = new List<AimRequest>();
-
         public AimRequest RequestAimType(AimType aimType)
         {
-            var request = new AimRequest(this, aimType);
-            requests.Add(request);
-            return request;
+            return new AimRequest();
         }
 
         public class AimRequest
         {
-            private readonly CameraTargetParams owner;
-            public readonly AimType aimType;
-
-            internal AimRequest(CameraTargetParams owner, AimType aimType)
-            {
-                this.owner = owner;
-                this.aimType = aimType;
-            }
-
             public void Dispose()
             {
-                owner.requests.Remove(this);
             }
         }
     }

@@ -15,7 +15,6 @@ namespace RoR2
         private readonly Dictionary<DeployableSlot, List<Deployable>> deployables = new Dictionary<DeployableSlot, List<Deployable>>();
 
         public bool godMode { get; private set; }
-        public bool trueKilled { get; private set; }
 
         public MinionOwnership minionOwnership => GetComponent<MinionOwnership>();
         public Inventory inventory => GetComponent<Inventory>();
@@ -72,7 +71,6 @@ namespace RoR2
 
         public void TrueKill()
         {
-            trueKilled = true;
             var bodyObject = GetBodyObject();
             if (bodyObject)
             {

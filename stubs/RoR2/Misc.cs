@@ -80,16 +80,8 @@ namespace RoR2
 
     public class SkinDef : ScriptableObject
     {
-        public SkinDef[] baseSkins;
-        public Sprite icon;
-        public string nameToken;
-        public UnlockableDef unlockableDef;
         public GameObject rootObject;
         public CharacterModel.RendererInfo[] rendererInfos;
-        public MeshReplacement[] meshReplacements;
-        public GameObjectActivation[] gameObjectActivations;
-        public ProjectileGhostReplacement[] projectileGhostReplacements;
-        public MinionSkinReplacement[] minionSkinReplacements;
 
         public struct MeshReplacement
         {

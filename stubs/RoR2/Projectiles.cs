@@ -330,7 +330,6 @@ namespace RoR2.Projectile
         public GameObject impactEffect;
         public BlastAttack.FalloffModel falloffModel = BlastAttack.FalloffModel.Linear;
         public float blastRadius = 8f;
-        public float blastDamageCoefficient = 1f;
 
         public void OnProjectileImpact(ProjectileImpactInfo impactInfo)
         {
@@ -348,7 +347,7 @@ namespace RoR2.Projectile
                     position = point,
                     radius = blastRadius,
                     falloffModel = falloffModel,
-                    baseDamage = pd.damage * blastDamageCoefficient,
+                    baseDamage = pd.damage,
                     baseForce = pd.force,
                     crit = pd.crit,
                     damageType = pd.damageType,

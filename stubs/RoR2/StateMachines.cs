@@ -16,8 +16,6 @@ namespace RoR2
 
         public EntityState state => currentState;
 
-        // The state waiting for the next step, if any (read-only).
-
         internal static EntityStateMachine FindByCustomName(GameObject gameObject, string name)
         {
             return gameObject ? Array.Find(gameObject.GetComponents<EntityStateMachine>(), m => m.customName == name) : null;

@@ -111,15 +111,9 @@ namespace UnityEngine.Networking
             }
         }
 
-        public uint syncVarDirtyBits { get; private set; }
-
         protected void SetSyncVar<T>(T value, ref T fieldValue, uint dirtyBit)
         {
-            if (!EqualityComparer<T>.Default.Equals(value, fieldValue))
-            {
-                fieldValue = value;
-                syncVarDirtyBits |= dirtyBit;
-            }
+            fieldValue = value;
         }
 
         protected static void RegisterCommandDelegate(Type invokeClass, int cmdHash, CmdDelegate func)

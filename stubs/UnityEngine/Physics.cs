@@ -48,13 +48,8 @@ namespace UnityEngine
         /// <summary>Round shapes against an axis-aligned box (boxes override this).</summary>
         internal virtual bool OverlapsBox(Vector3 min, Vector3 max)
         {
-            Shape(out Vector3 a, out Vector3 b, out float r);
-            Vector3 s = Geometry.ClosestOnSegment(a, b, (min + max) * 0.5f);
-            for (int i = 0; i < 4; i++)
-            {
-                s = Geometry.ClosestOnSegment(a, b, Geometry.ClampToBox(s, min, max));
-            }
-            return (s - Geometry.ClampToBox(s, min, max)).sqrMagnitude <= r * r;
+            Shape(out Vector3 center, out float r);
+            return (center - Geometry.ClampToBox(center, min, max)).sqrMagnitude <= r * r;
         }
 
         internal bool Overlaps(Collider other)
@@ -64,19 +59,14 @@ namespace UnityEngine
                 Geometry.Box(other, out Vector3 min, out Vector3 max);
                 return OverlapsBox(min, max);
             }
-            other.Shape(out Vector3 a, out Vector3 b, out float r);
-            Vector3 s = (a + b) * 0.5f;
-            for (int i = 0; i < 4; i++)
-            {
-                s = Geometry.ClosestOnSegment(a, b, ClosestPoint(s));
-            }
-            return (ClosestPoint(s) - s).sqrMagnitude <= r * r;
+            other.Shape(out Vector3 center, out float r);
+            return (ClosestPoint(center) - center).sqrMagnitude <= r * r;
         }
 
-        /// <summary>Round shapes as a segment a-b with a radius (a sphere has a == b).</summary>
-        internal virtual void Shape(out Vector3 a, out Vector3 b, out float radius)
+        /// <summary>Round shapes as a centre with a radius.</summary>
+        internal virtual void Shape(out Vector3 center, out float radius)
         {
-            a = b = transform.position;
+            center = transform.position;
             radius = 0f;
         }
 
@@ -95,39 +85,10 @@ namespace UnityEngine
         public float radius = 0.5f;
         public Vector3 center;
 
-        internal override void Shape(out Vector3 a, out Vector3 b, out float r)
+        internal override void Shape(out Vector3 c, out float r)
         {
-            a = b = transform.TransformPoint(center);
+            c = transform.TransformPoint(center);
             r = radius * MaxScale;
-        }
-
-        internal override Vector3 ClosestPoint(Vector3 p) => Geometry.ClosestOnRound(this, p);
-
-        internal override bool Raycast(Vector3 origin, Vector3 direction, float maxDistance, float inflate, out float distance, out Vector3 normal)
-        {
-            return Geometry.RaycastRound(this, origin, direction, maxDistance, inflate, out distance, out normal);
-        }
-    }
-
-    public class CapsuleCollider : Collider
-    {
-        public float radius = 0.5f;
-        public float height = 2f;
-        public Vector3 center;
-        // 0 = x, 1 = y, 2 = z (local axis).
-        public int direction = 1;
-
-        internal override void Shape(out Vector3 a, out Vector3 b, out float r)
-        {
-            Vector3 axis = direction == 0 ? Vector3.right : direction == 2 ? Vector3.forward : Vector3.up;
-            Vector3 s = transform.lossyScale;
-            float axisScale = Mathf.Abs(direction == 0 ? s.x : direction == 2 ? s.z : s.y);
-            r = radius * MaxScale;
-            float half = Mathf.Max(0f, height * axisScale * 0.5f - r);
-            Vector3 c = transform.TransformPoint(center);
-            Vector3 worldAxis = transform.TransformDirection(axis).normalized;
-            a = c - worldAxis * half;
-            b = c + worldAxis * half;
         }
 
         internal override Vector3 ClosestPoint(Vector3 p) => Geometry.ClosestOnRound(this, p);
@@ -267,41 +228,18 @@ namespace UnityEngine
             return a.x <= max.x && b.x >= min.x && a.y <= max.y && b.y >= min.y && a.z <= max.z && b.z >= min.z;
         }
 
-        internal static Vector3 ClosestOnSegment(Vector3 a, Vector3 b, Vector3 p)
-        {
-            Vector3 ab = b - a;
-            float len = ab.sqrMagnitude;
-            if (len < 1e-12f)
-            {
-                return a;
-            }
-            return a + ab * Mathf.Clamp01(Vector3.Dot(p - a, ab) / len);
-        }
-
         internal static Vector3 ClosestOnRound(Collider c, Vector3 p)
         {
-            c.Shape(out Vector3 a, out Vector3 b, out float r);
-            Vector3 core = ClosestOnSegment(a, b, p);
+            c.Shape(out Vector3 core, out float r);
             Vector3 offset = p - core;
             return offset.sqrMagnitude <= r * r ? p : core + offset.normalized * r;
         }
 
-        /// <summary>Ray against a sphere or capsule: the sphere around the segment point nearest the ray.</summary>
+        /// <summary>Ray against a sphere.</summary>
         internal static bool RaycastRound(Collider c, Vector3 origin, Vector3 direction, float maxDistance, float inflate, out float distance, out Vector3 normal)
         {
-            c.Shape(out Vector3 a, out Vector3 b, out float r);
+            c.Shape(out Vector3 center, out float r);
             r += inflate;
-            Vector3 center = a;
-            if ((b - a).sqrMagnitude > 1e-12f)
-            {
-                // Walk the segment point nearest the ray a few times to settle on the closest pair.
-                Vector3 onRay = origin;
-                for (int i = 0; i < 4; i++)
-                {
-                    center = ClosestOnSegment(a, b, onRay);
-                    onRay = origin + direction * Mathf.Clamp(Vector3.Dot(center - origin, direction), 0f, maxDistance);
-                }
-            }
             distance = 0f;
             normal = -direction;
             Vector3 m = origin - center;

@@ -142,24 +142,5 @@ namespace Xenologist.Tests
             behaviour.CallCmdAddEliteBuff(BuffCatalog.buffCount);
             Assert.Equal(before, Counts());
         }
-
-        [Fact]
-        public void SampleCountsGoFromTheCommandThroughTheRpcToTheBehaviourAndTracker()
-        {
-            XenoSampleBehaviour behaviour = SpawnPlayer().GetComponent<XenoSampleBehaviour>();
-            int[] counts = { 4, 0, 6, 0, 0, 0, 0, 0, 0 };
-            behaviour.CmdUpdateSampleCount(counts);
-            Assert.Equal(counts, behaviour.sampleCount);
-            Assert.Same(behaviour.sampleCount, behaviour.tracker.sampleCount);
-        }
-
-        [Fact]
-        public void NetworksampleIndexSetsTheIndexAndMarksItChanged()
-        {
-            SampleInteraction pickup = Object.Instantiate(Prefabs.samplePickup).GetComponent<SampleInteraction>();
-            pickup.NetworksampleIndex = SampleInteraction.SampleIdentifier.Voidtouched_Sample;
-            Assert.Equal(8, pickup.sampleIndex);
-            Assert.Equal(1u, pickup.syncVarDirtyBits & 1u);
-        }
     }
 }

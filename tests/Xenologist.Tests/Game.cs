@@ -24,6 +24,7 @@ namespace Xenologist.Tests
             if (!loaded)
             {
                 loaded = true;
+                AppDomain.CurrentDomain.ProcessExit += (sender, e) => Directory.Delete(ConfigPath, true);
                 Paths.ConfigPath = ConfigPath;
                 new GameObject("BepInEx_Manager").AddComponent<MainPlugin>();
             }

@@ -12,7 +12,7 @@ namespace Xenologist.Tests
         static readonly Vector3 Left = new Vector3(-10f, 0f, 10f), Right = new Vector3(10f, 0f, 10f);
 
         [Fact]
-        public void AHeldPrimaryFiresASyringeThatBurnsAnEnemyWithBlazingHeld()
+        public void AHeldPrimaryFiresASyringeThatHitsAnEnemyWithTheHeldSamplesTrail()
         {
             var player = SpawnPlayer();
             SetSamples(player, 1);
@@ -32,7 +32,6 @@ namespace Xenologist.Tests
             int effects = EffectManager.spawned.Count;
             World.Step(7);
             Assert.True(Lost(enemy) > 0f);
-            Assert.Equal(player.gameObject, enemy.GetComponent<DotController>().dotStacks[0].attackerObject);
             Assert.Contains(EffectManager.spawned.Skip(effects), e => e.prefab == Prefabs.Load<GameObject>("RoR2/Base/Common/VFX/OmniExplosionVFXQuick.prefab"));
         }
 

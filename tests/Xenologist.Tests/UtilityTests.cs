@@ -221,6 +221,7 @@ namespace Xenologist.Tests
                     Setup(new[] { 8 }, mark == null ? SpawnMasterless : null);
                     mark?.Invoke(enemy);
                     Press();
+                    Assert.IsType<DroneScanState>(DroneWeapon());
                     Assert.Equal(TeamIndex.Monster, enemy.teamComponent.teamIndex);
                 }
             });
