@@ -1,5 +1,4 @@
 // Stand-in for the game's input bank and camera aim parts: plain, just what the plug-in calls.
-using System.Collections.Generic;
 using UnityEngine;
 
 namespace RoR2
