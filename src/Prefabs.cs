@@ -536,14 +536,15 @@ namespace Xenologist
             var particleSystem = neutralSpecialTracer.GetComponentInChildren<ParticleSystem>();
             var colorOverLifetime = particleSystem.colorOverLifetime;
             colorOverLifetime.enabled = false;
-            // This edits a struct copy of the syringe ghost's startColor taken from
-            // particles1Material, not the tracer's particle system. Because the changed value is
-            // never assigned back, it has no effect on either prefab.
+            // startColor is a struct copy: the changed value is assigned to the tracer's particle
+            // system.
             var startColor = particles1Material.startColor;
             startColor.color = MainPlugin.neutralColor;
             startColor.mode = ParticleSystemGradientMode.Color;
             startColor.colorMin = MainPlugin.neutralColor;
             startColor.colorMax = MainPlugin.neutralColor;
+            var tracerMain = particleSystem.main;
+            tracerMain.startColor = startColor;
             ContentAddition.AddEffect(neutralSpecialTracer);
 
             baseSpecialOrbProjectile = PrefabAPI.InstantiateClone(Load<GameObject>("RoR2/Base/LemurianBruiser/LemurianBigFireball.prefab"), "XenoSpecialBaseOrbProjectile", false);

@@ -142,7 +142,7 @@ namespace Xenologist
         {
             base.FixedUpdate();
 
-            if (dash && fixedAge <= dashDuration)
+            if (dash && isAuthority && fixedAge <= dashDuration)
             {
                 // The same OverlapAttack fires every tick, so each target is hit once per dash and
                 // not once per tick.

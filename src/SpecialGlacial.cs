@@ -26,7 +26,8 @@ namespace Xenologist
             {
                 behaviour.canExecute = false;
 
-                areaIndicatorInstance = UnityEngine.Object.Instantiate(EntityStates.Huntress.ArrowRain.areaIndicatorPrefab);
+                // The marker starts at the user, so a blast before any aim hit lands there.
+                areaIndicatorInstance = UnityEngine.Object.Instantiate(EntityStates.Huntress.ArrowRain.areaIndicatorPrefab, transform.position, Quaternion.identity);
                 // The marker is scaled by the radius so it shows the blast area.
                 areaIndicatorInstance.transform.localScale = Vector3.one * Configs.specialGlacialRadius.Value;
 
@@ -58,7 +59,7 @@ namespace Xenologist
             base.FixedUpdate();
 
             // A released key fires at once; there is no minimum hold time.
-            if (!inputBank.skill4.down)
+            if (isAuthority && !inputBank.skill4.down)
             {
                 float radius = Configs.specialGlacialRadius.Value;
 

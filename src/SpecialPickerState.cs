@@ -71,7 +71,7 @@ namespace Xenologist
             // Re-applies the neutral special on entry if ten neutral samples exist and no
             // replacement override is active yet.
             if (!skillLocator.special.HasSkillOverrideOfPriority(GenericSkill.SkillOverridePriority.Replacement) && behaviour.GetSampleCount(0) == 10)
-                skillLocator.special.SetSkillOverride(this, neutral, GenericSkill.SkillOverridePriority.Replacement);
+                skillLocator.special.SetSkillOverride(gameObject, neutral, GenericSkill.SkillOverridePriority.Replacement);
         }
 
         /// <summary>

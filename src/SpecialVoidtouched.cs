@@ -74,6 +74,8 @@ namespace Xenologist
 
         public override void OnExit()
         {
+            // An interrupted state stops the loop too.
+            AkSoundEngine.StopPlayingID(ID);
             base.OnExit();
         }
 

@@ -51,7 +51,7 @@ namespace Xenologist {
 
             // The owner may not be assigned yet at Start, so it is resolved here and again in
             // FixedUpdate until it is set.
-            if (!owner && controller) {
+            if (!owner && controller && controller.owner) {
                 owner = controller.owner;
                 behaviour = controller.owner.GetComponent<XenoSampleBehaviour>();
             }
@@ -69,7 +69,7 @@ namespace Xenologist {
         }
 
         public void FixedUpdate() {
-            if (!owner && controller) {
+            if (!owner && controller && controller.owner) {
                 owner = controller.owner;
                 behaviour = controller.owner.GetComponent<XenoSampleBehaviour>();
             }

@@ -73,9 +73,6 @@ namespace Xenologist
             ContentAddition.AddSkillDef(skillDef);
             return skillDef;
         }
-        /// <summary>
-        /// isDebuff is accepted but never applied to the def.
-        /// </summary>
         public static BuffDef NewBuffDef(string name, bool stack, bool hidden, Sprite sprite, Color color, bool isDebuff = false)
         {
             var def = ScriptableObject.CreateInstance<BuffDef>();
@@ -84,6 +81,7 @@ namespace Xenologist
             def.isHidden = hidden;
             def.iconSprite = sprite;
             def.buffColor = color;
+            def.isDebuff = isDebuff;
             ContentAddition.AddBuffDef(def);
             return def;
         }

@@ -291,7 +291,7 @@ namespace Xenologist {
 
                 if (NetworkServer.active) {
                     var blastAttack = new BlastAttack {
-                        attacker = this.gameObject,
+                        attacker = owner,
                         baseDamage = ownerBody.damage * (Configs.secondaryBlazingDamageMult.Value * blazingCount),
                         baseForce = 1200f,
                         crit = ownerBody.RollCrit(),

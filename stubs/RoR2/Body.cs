@@ -540,6 +540,7 @@ namespace RoR2
         public bool isHidden;
         public Sprite iconSprite;
         public Color buffColor = Color.white;
+        public bool isDebuff;
         internal bool isElite;
 
         public BuffIndex buffIndex { get; internal set; } = BuffIndex.None;

@@ -4,6 +4,7 @@ using RoR2;
 using RoR2.UI;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
+using UnityEngine.Networking;
 using Xunit;
 using static Xenologist.Configs;
 
@@ -172,6 +173,36 @@ public class AspectSpecialTests : GameTest
         Assert.InRange(foe.GetComponent<SetStateOnHurt>().frozenTimer, 1.95f, 2f);
         Assert.Same(body.gameObject, body.healthComponent.lastDamageInfo.attacker);
         Assert.Equal(0f, Lost(behind));
+    }
+
+    [Fact]
+    public void GlacialAimedAtNothingStrikesAroundTheUser()
+    {
+        CharacterBody body = Aspect(3), near = Foe(0f, 300f);
+        body.transform.position = new Vector3(0f, 0f, 290f);
+        body.inputBank.aimDirection = Vector3.up;
+        Press(body, 3);
+        Assert.Equal(body.damage * specialGlacialDamage.Value, Lost(near), 2);
+    }
+
+    // Another player's glacial state, as a client runs it: the blast is that player's to release.
+    [Fact]
+    public void AClientRunsAnotherPlayersGlacialWithoutAuthority()
+    {
+        CharacterBody body = Aspect(3), foe = Foe(8f, 0f);
+        EntityStateMachine weapon = body.GetComponents<EntityStateMachine>().First(m => m.customName == "Weapon");
+        try
+        {
+            NetworkServer.active = false;
+            weapon.SetNextState(new SpecialGlacial());
+            World.Step(5);
+            Assert.IsType<SpecialGlacial>(weapon.state);
+            Assert.Equal(0f, Lost(foe));
+        }
+        finally
+        {
+            NetworkServer.active = true;
+        }
     }
 
     [Fact]

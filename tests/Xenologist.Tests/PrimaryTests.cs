@@ -192,6 +192,18 @@ namespace Xenologist.Tests
             Assert.True(Vector3.Dot(alone.transform.forward, player.corePosition - a.corePosition) > 0f);
         }
 
+        // A client may start the syringe before its owner arrives: it waits for the owner, then takes its samples.
+        [Fact]
+        public void ASyringeWaitsForItsOwner()
+        {
+            var player = Player();
+            var syringe = Object.Instantiate(Prefabs.syringeProjectile, new Vector3(0f, 50f, 0f), Quaternion.identity).GetComponent<SyringeBehaviour>();
+            World.Step(2);
+            syringe.GetComponent<ProjectileController>().owner = player.gameObject;
+            World.Step(1);
+            Assert.Same(player.GetComponent<XenoSampleBehaviour>(), syringe.behaviour);
+        }
+
         static T[] All<T>() where T : Object => Resources.FindObjectsOfTypeAll<T>();
 
         static int[] Ring(int type, int count) => Enumerable.Range(0, 10).Select(i => i < count ? type : 0).ToArray();

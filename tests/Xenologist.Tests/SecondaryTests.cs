@@ -3,6 +3,7 @@ using RoR2;
 using RoR2.CharacterAI;
 using RoR2.Projectile;
 using UnityEngine;
+using UnityEngine.Networking;
 using Xunit;
 using static RoR2.Projectile.BoomerangProjectile;
 using static Xenologist.Configs;
@@ -116,6 +117,27 @@ namespace Xenologist.Tests
             Assert.Equal(hitbox.localScale.x * 0.16949153f, Ghost(rang).GetComponentsInChildren<MeshRenderer>()[2].transform.localScale.x, 3);
             Assert.Equal(secondaryBlazingRange.Value * 5, Assert.Single(EffectManager.spawned.Skip(effects), e => e.prefab == Prefabs.boomerangBlazingExplosion).scale);
             Assert.Equal(1000f - body.damage * secondaryBlazingDamageMult.Value * 5, enemy.healthComponent.health, 2);
+            Assert.Same(body.gameObject, enemy.healthComponent.lastDamageInfo.attacker);
+        }
+
+        // Another player's recall, as a client runs it: the boomerang comes back, the dash is that player's.
+        [Fact]
+        public void AClientRunsAnotherPlayersRecallWithoutAuthority()
+        {
+            CharacterBody body = Player(2, 0);
+            XenoBoomerang rang = Throw(body);
+            try
+            {
+                NetworkServer.active = false;
+                Machine(body).SetNextState(new SecondaryRecall());
+                World.Step(30);
+                Assert.Equal(BoomerangState.FlyBack, rang.boomerang.boomerangState);
+                Assert.Equal(0f, body.transform.position.z);
+            }
+            finally
+            {
+                NetworkServer.active = true;
+            }
         }
 
         [Fact]
