@@ -60,8 +60,8 @@ namespace Xenologist
             this.search.searchOrigin = this.target.transform.position;
             this.search.searchDirection = Vector3.zero;
             this.search.teamMaskFilter = TeamMask.allButNeutral;
-            // -1 means no team is excluded.
-            if ((int)team != -1)
+            // TeamIndex.None means no team is excluded.
+            if (team != TeamIndex.None)
             {
                 this.search.teamMaskFilter.RemoveTeam(team);
             }
@@ -123,12 +123,10 @@ namespace Xenologist
 				{
 					if (hasSample(0) && NetworkServer.active)
 					{
-                        int i = sampleCount(0);
 						ai.currentEnemy.healthComponent.body.AddTimedBuff(Prefabs.neutralScan, 5f);
                     }
 					if (hasSample(1))
 					{
-						int i = sampleCount(1);
 						ai.currentEnemy.healthComponent.body.AddTimedBuff(Prefabs.blazingScan, 5f);
                     }
 					if (hasSample(2) && NetworkServer.active)
@@ -196,7 +194,6 @@ namespace Xenologist
                     canBlind = hasSample(6) && RoR2Application.rng.RangeFloat(0f, 1f) <= Configs.utilityCelestineChance.Value;
                     if (hasSample(7) && NetworkServer.active)
                     {
-                        int i = sampleCount(7);
                         targetHealth.body.AddTimedBuff(Prefabs.perfectedScan, duration);
                     }
                     if (hasSample(8))
@@ -294,7 +291,7 @@ namespace Xenologist
 			if (NetworkServer.active)
 			{
 				// One tick per second on the server, so a 5 s scan gives about 5 ticks.
-				if (mendingCount > 0 && (bool)targetHealth && targetHealth.alive && (bool)ownerBody)
+				if (mendingCount > 0 && targetHealth && targetHealth.alive && ownerBody)
 				{
 					stopwatch += Time.fixedDeltaTime;
 					if (stopwatch >= 1f)
@@ -323,10 +320,10 @@ namespace Xenologist
 			{
 				if (behaviour)
 				{
-					if (behaviour.collectedDamage > 0f && (bool)ownerBody)
+					if (behaviour.collectedDamage > 0f && ownerBody)
 					{
 						// Exit heal is collected × heal × count. For example, 100 × 0.1 × 2 = 20.
-						float health = behaviour.collectedDamage * (Configs.utilityMendingHeal.Value * (float)mendingCount);
+						float health = behaviour.collectedDamage * (Configs.utilityMendingHeal.Value * mendingCount);
 						ownerBody.healthComponent.Heal(health, default, true);
 						behaviour.collectedDamage = 0f;
 					}

@@ -456,7 +456,7 @@ namespace Xenologist
                     BaseSkins = Array.Empty<SkinDef>(),
                     GameObjectActivations = Array.Empty<SkinDef.GameObjectActivation>(),
                     RendererInfos = baseRendererInfos,
-                    MeshReplacements = (baseMeshReplacements),
+                    MeshReplacements = baseMeshReplacements,
                     ProjectileGhostReplacements = Array.Empty<SkinDef.ProjectileGhostReplacement>(),
                     MinionSkinReplacements = Array.Empty<SkinDef.MinionSkinReplacement>()
                 };
@@ -799,7 +799,7 @@ namespace Xenologist
             SkillLocator skillLocator = characterPrefab.GetComponent<SkillLocator>();
 
             LanguageAPI.Add(SECONDARYNAMEKEY, "Samplerang");
-            LanguageAPI.Add("XENOBASE_SECONDARY_DESCRIPTION", "Throw a boomerang for <style=cIsDamage>" + (Configs.secondaryBaseDamage.Value).Mult(100) + "% damage</style> per second. Press again to recall the boomerang.");
+            LanguageAPI.Add("XENOBASE_SECONDARY_DESCRIPTION", "Throw a boomerang for <style=cIsDamage>" + Configs.secondaryBaseDamage.Value.Mult(100) + "% damage</style> per second. Press again to recall the boomerang.");
             LanguageAPI.Add(SECONDARY0DESCRIPTIONKEY, NEUTRAL + SECONDARY0DESCRIPTION);
             LanguageAPI.Add(SECONDARY1DESCRIPTIONKEY, BLAZING + SECONDARY1DESCRIPTION);
             LanguageAPI.Add(SECONDARY2DESCRIPTIONKEY, OVERLOADING + SECONDARY2DESCRIPTION);

@@ -624,7 +624,7 @@ namespace Xenologist
             wardcomp.radius = 15f;
             wardcomp.buffDuration = 1f;
             wardcomp.interval = 0.5f;
-            wardcomp.shape = global::RoR2.BuffWard.BuffWardShape.Sphere;
+            wardcomp.shape = BuffWard.BuffWardShape.Sphere;
             wardcomp.buffDef = celestineBuff;
 
             SoundLooper looper = celestineSpecialAttachment.AddComponent<SoundLooper>();

@@ -27,10 +27,10 @@ namespace Xenologist
 			base.OnEnter();
             // Each neutral sample removes a fixed fraction. With reduction 0.1 and 3 samples, the
             // coefficient becomes 0.7 of base.
-            damageCoefficient -= damageCoefficient * Configs.primaryNeutralDamageReduction.Value * (float)sampleCounts[0];
+            damageCoefficient -= damageCoefficient * Configs.primaryNeutralDamageReduction.Value * sampleCounts[0];
 			// Neutral samples add flat attack speed. With fire count 4 the base is 0.25 s; at
 			// attack speed 1 plus 0.5 bonus this gives about 0.167 s.
-			duration = baseDuration / (attackSpeedStat + Configs.primaryNeutralSpeedIncrease.Value * (float)sampleCounts[0]);
+			duration = baseDuration / (attackSpeedStat + Configs.primaryNeutralSpeedIncrease.Value * sampleCounts[0]);
 			PlayCrossfade("Gesture, Override", "FireSeekingShot", "FireSeekingShot.playbackRate", duration, duration * 0.2f / attackSpeedStat);
         }
 		void Fire()

@@ -49,13 +49,13 @@ namespace Xenologist
 			BoomerangProjectile boomerang = Prefabs.boomerangProjectile.GetComponent<BoomerangProjectile>();
 			// Neutral samples raise speed: 60 × (1 + 0.25 × 2) = 90 with 0.25 per sample and 2
 			// samples. Glacial samples stretch the transition the same way.
-			boomerang.travelSpeed = 60 * (1 + Configs.secondaryNeutralSpeed.Value * (float)sampleCounts[0]);
-			boomerang.transitionDuration = 1 * (1 + Configs.secondaryGlacialLifetimeMult.Value * (float)sampleCounts[3]);
+			boomerang.travelSpeed = 60 * (1 + Configs.secondaryNeutralSpeed.Value * sampleCounts[0]);
+			boomerang.transitionDuration = 1 * (1 + Configs.secondaryGlacialLifetimeMult.Value * sampleCounts[3]);
 			XenoBoomerang xenoBoomerang = Prefabs.boomerangProjectile.GetComponent<XenoBoomerang>();
 			xenoBoomerang.sampleModifiers.Clear();
 			xenoBoomerang.damage = characterBody.damage * Configs.secondaryBaseDamage.Value;
-			xenoBoomerang.speedReduction = Configs.secondaryGlacialSpeedReduction.Value * (float)sampleCounts[3];
-			xenoBoomerang.fireRingRange = Configs.secondaryBlazingRange.Value * (float)sampleCounts[1];
+			xenoBoomerang.speedReduction = Configs.secondaryGlacialSpeedReduction.Value * sampleCounts[3];
+			xenoBoomerang.fireRingRange = Configs.secondaryBlazingRange.Value * sampleCounts[1];
 			for (int i = 0; i < sampleCounts.Length; i++)
 			{
 				if (sampleCounts[i] > 0)

@@ -83,10 +83,10 @@ namespace Xenologist
                 SmallHop(characterMotor, 5);
 
                 Transform modelTransform = GetModelTransform();
-                if ((bool)modelTransform)
+                if (modelTransform)
                 {
                     CharacterModel component6 = modelTransform.GetComponent<CharacterModel>();
-                    if ((bool)component6)
+                    if (component6)
                     {
                         // Both overlays remove themselves when their duration ends, so nothing is
                         // left to clean up on exit.

@@ -45,7 +45,7 @@ namespace Xenologist
             }
 
             ScaleParticleSystemDuration component = chargeInstance.GetComponent<ScaleParticleSystemDuration>();
-            if ((bool)component)
+            if (component)
             {
                 // Matches the effect's lifetime to the charge duration.
                 component.newDuration = duration;
@@ -76,7 +76,7 @@ namespace Xenologist
             // Adds a knockback of 40 opposite the aim direction on top of the hop.
             characterMotor.velocity += -GetAimRay().direction * 40;
 
-            EntityStates.EntityState.Destroy(chargeInstance);
+            Destroy(chargeInstance);
 
             PlayAnimation("Body", "Idle");
             PlayAnimation("FullBody, Override", "FireArrowRain");

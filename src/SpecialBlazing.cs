@@ -54,7 +54,7 @@ namespace Xenologist
         {
             base.Update();
             Ray aimRay = GetAimRay();
-            if ((bool)coneMuzzle)
+            if (coneMuzzle)
             {
                 // Done in Update rather than FixedUpdate so the visual cone follows the camera
                 // smoothly.
@@ -115,7 +115,7 @@ namespace Xenologist
         {
             // The aim request is released only while camera params exist, matching the body that
             // made it.
-            if ((bool)cameraTargetParams)
+            if (cameraTargetParams)
             {
                 request.Dispose();
             }

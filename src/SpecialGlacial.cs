@@ -39,7 +39,7 @@ namespace Xenologist
         {
             base.Update();
 
-            if ((bool)areaIndicatorInstance)
+            if (areaIndicatorInstance)
             {
                 float maxDistance = 1000;
 

@@ -38,7 +38,7 @@ namespace Xenologist
         {
             base.Update();
 
-            if ((bool)areaIndicatorInstance)
+            if (areaIndicatorInstance)
             {
                 areaIndicatorInstance.transform.position = characterBody.corePosition;
             }
@@ -79,7 +79,7 @@ namespace Xenologist
 
             UnityEngine.Object.Instantiate(Prefabs.Load<GameObject>("RoR2/DLC1/EliteEarth/AffixEarthHealExplosion.prefab"), characterBody.corePosition, Quaternion.identity).transform.localScale = Vector3.one * scale;
 
-            EntityStates.EntityState.Destroy(areaIndicatorInstance);
+            Destroy(areaIndicatorInstance);
 
             base.OnExit();
         }

@@ -30,7 +30,7 @@ namespace Xenologist
         {
             base.OnEnter();
 
-            if ((bool)cameraTargetParams)
+            if (cameraTargetParams)
             {
                 request = cameraTargetParams.RequestAimType(CameraTargetParams.AimType.Aura);
             }
@@ -72,10 +72,10 @@ namespace Xenologist
                     Util.PlaySound("Play_merc_shift_start", gameObject);
 
                     Transform modelTransform = GetModelTransform();
-                    if ((bool)modelTransform)
+                    if (modelTransform)
                     {
                         CharacterModel component = modelTransform.GetComponent<CharacterModel>();
-                        if ((bool)component)
+                        if (component)
                         {
                             TemporaryOverlay shieldingOverlay = modelTransform.gameObject.AddComponent<TemporaryOverlay>();
 
@@ -158,7 +158,7 @@ namespace Xenologist
 
         public override void OnExit()
         {
-            if ((bool)cameraTargetParams)
+            if (cameraTargetParams)
             {
                 request.Dispose();
             }

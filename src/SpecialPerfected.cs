@@ -33,7 +33,7 @@ namespace Xenologist
                 {
                     healthComponent.Suicide(gameObject, null, default);
                 }
-                else if ((bool)tracker.target && (bool)tracker.target.body)
+                else if (tracker.target && tracker.target.body)
                 {
                     // The kill is only tried when the tracker has a target whose body exists.
                     EffectManager.SimpleEffect(Prefabs.Load<GameObject>("RoR2/Base/Common/PlayerDeathEffect.prefab"), tracker.target.body.corePosition, Quaternion.identity, true);

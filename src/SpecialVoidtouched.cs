@@ -46,7 +46,7 @@ namespace Xenologist
                 {
                     // Health is set directly to the configured amount rather than dealt as damage.
                     // This is the sacrificial cost of the skill.
-                    healthComponent.Networkhealth = (float)Configs.specialVoidtouchedHPLeft.Value;
+                    healthComponent.Networkhealth = Configs.specialVoidtouchedHPLeft.Value;
                     SphereSearch search = new SphereSearch();
                     search.origin = transform.position;
                     // Search radius equals the effect scale, so what dies matches the visible

@@ -51,24 +51,24 @@ namespace Xenologist
         {
             // XenoSkillDef is used so that readiness also depends on XenoSampleBehaviour's gates.
             var skillDef = ScriptableObject.CreateInstance<XenoSkillDef>();
-            ((SkillDef)skillDef).activationState = s;
-            ((SkillDef)skillDef).activationStateMachineName = "Weapon";
-            ((SkillDef)skillDef).baseMaxStock = stocks;
-            ((SkillDef)skillDef).baseRechargeInterval = cd;
-            ((SkillDef)skillDef).beginSkillCooldownOnSkillEnd = true;
-            ((SkillDef)skillDef).canceledFromSprinting = false;
-            ((SkillDef)skillDef).fullRestockOnAssign = true;
-            ((SkillDef)skillDef).interruptPriority = InterruptPriority.Skill;
-            ((SkillDef)skillDef).isCombatSkill = true;
-            ((SkillDef)skillDef).mustKeyPress = true;
-            ((SkillDef)skillDef).cancelSprintingOnActivation = cancelSprint;
-            ((SkillDef)skillDef).rechargeStock = 1;
-            ((SkillDef)skillDef).requiredStock = 1;
-            ((SkillDef)skillDef).stockToConsume = 1;
-            ((SkillDef)skillDef).icon = icon;
-            ((SkillDef)skillDef).skillDescriptionToken = descKey;
-            ((SkillDef)skillDef).skillName = nameKey;
-            ((SkillDef)skillDef).skillNameToken = nameKey;
+            skillDef.activationState = s;
+            skillDef.activationStateMachineName = "Weapon";
+            skillDef.baseMaxStock = stocks;
+            skillDef.baseRechargeInterval = cd;
+            skillDef.beginSkillCooldownOnSkillEnd = true;
+            skillDef.canceledFromSprinting = false;
+            skillDef.fullRestockOnAssign = true;
+            skillDef.interruptPriority = InterruptPriority.Skill;
+            skillDef.isCombatSkill = true;
+            skillDef.mustKeyPress = true;
+            skillDef.cancelSprintingOnActivation = cancelSprint;
+            skillDef.rechargeStock = 1;
+            skillDef.requiredStock = 1;
+            skillDef.stockToConsume = 1;
+            skillDef.icon = icon;
+            skillDef.skillDescriptionToken = descKey;
+            skillDef.skillName = nameKey;
+            skillDef.skillNameToken = nameKey;
             // Registered with content at creation, so this must run during content loading.
             ContentAddition.AddSkillDef(skillDef);
             return skillDef;
@@ -138,7 +138,7 @@ namespace Xenologist
                 gameObjectActivation.Add(activation);
             }
             baseSkinDefInfo.GameObjectActivations = gameObjectActivation.ToArray();
-            baseSkinDefInfo.Icon = (Assets.MainAssetBundle.LoadAsset<Sprite>(objectToEnable));
+            baseSkinDefInfo.Icon = Assets.MainAssetBundle.LoadAsset<Sprite>(objectToEnable);
             baseSkinDefInfo.MeshReplacements = new SkinDef.MeshReplacement[0];
             baseSkinDefInfo.Name = skinName;
             baseSkinDefInfo.NameToken = skinName;
@@ -180,7 +180,7 @@ namespace Xenologist
         /// </summary>
         public static GameObject FindInActiveObjectByName(string name)
         {
-            Transform[] objs = Resources.FindObjectsOfTypeAll<Transform>() as Transform[];
+            Transform[] objs = Resources.FindObjectsOfTypeAll<Transform>();
             for (int i = 0; i < objs.Length; i++)
             {
                 if (objs[i].hideFlags == HideFlags.None)
@@ -283,7 +283,7 @@ namespace Xenologist
         /// </summary>
         public static Material FindMaterial(string name)
         {
-            Material[] objs = Resources.FindObjectsOfTypeAll<Material>() as Material[];
+            Material[] objs = Resources.FindObjectsOfTypeAll<Material>();
             for (int i = 0; i < objs.Length; i++)
             {
                 if (objs[i].hideFlags == HideFlags.None)

@@ -364,7 +364,7 @@ namespace Xenologist
                 Ray aimRay = new Ray(this.inputBank.aimOrigin, this.inputBank.aimDirection);
 
                 this.SearchForTarget(aimRay);
-                this.indicator.targetTransform = (bool)trackingTarget ? this.trackingTarget.transform : null;
+                this.indicator.targetTransform = trackingTarget ? this.trackingTarget.transform : null;
             }
             if (body && body.skillLocator && body.skillLocator.utility)
             {

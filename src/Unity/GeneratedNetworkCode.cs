@@ -19,21 +19,19 @@ namespace Unity
         /// </summary>
         public static int[] _ReadArrayInt32_None(NetworkReader reader)
         {
-            var array = reader.ReadUInt16();
-            if (array == 0)
+            var count = reader.ReadUInt16();
+            if (count == 0)
             {
                 return Array.Empty<int>();
             }
-            var array2 = new int[array];
-            for (var i = 0; i < array2.Length; i++)
+            var array = new int[count];
+            for (var i = 0; i < array.Length; i++)
             {
-                ref var array3 = ref array2;
-                var value = i;
                 // Values were written as uint, so negative ints come back unchanged through the
                 // cast.
-                array3[value] = (int)reader.ReadPackedUInt32();
+                array[i] = (int)reader.ReadPackedUInt32();
             }
-            return array2;
+            return array;
         }
 
         public static void _WriteArrayInt32_None(NetworkWriter writer, int[] value)
@@ -50,7 +48,7 @@ namespace Unity
             writer.Write(num);
             for (ushort arg = 0; arg < value.Length; arg++)
             {
-                writer.WritePackedUInt32((uint)value[(int)arg]);
+                writer.WritePackedUInt32((uint)value[arg]);
             }
         }
 
@@ -68,7 +66,7 @@ namespace Unity
             writer.Write(num);
             for (ushort arg = 0; arg < value.Length; arg++)
             {
-                writer.WritePackedUInt32((uint)value[(int)arg]);
+                writer.WritePackedUInt32((uint)value[arg]);
             }
         }
 
