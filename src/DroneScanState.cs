@@ -235,7 +235,7 @@ namespace Xenologist
 				// Aims at the nearest other enemy, or in a random direction if there is none, and
 				// spawns 2.5 radii out from the target.
 				Vector3 vector = hurtBox == null ? UnityEngine.Random.insideUnitSphere : (hurtBox.transform.position - target.transform.position).normalized;
-				ProjectileManager.instance.FireProjectile(Prefabs.homingMlachiteSpike, target.transform.position + vector * targetHealth.body.radius * 2.5f, Util.QuaternionSafeLookRotation(vector), ownerBody.gameObject, ownerBody.damage * Configs.utilityMalachiteDamage.Value, 240, ownerBody.RollCrit(), DamageColorIndex.Default, targetHealth.gameObject, -1);
+				ProjectileManager.instance.FireProjectile(Prefabs.homingMalachiteSpike, target.transform.position + vector * targetHealth.body.radius * 2.5f, Util.QuaternionSafeLookRotation(vector), ownerBody.gameObject, ownerBody.damage * Configs.utilityMalachiteDamage.Value, 240, ownerBody.RollCrit(), DamageColorIndex.Default, targetHealth.gameObject, -1);
 			}
 		}
         public override void Update()

@@ -151,13 +151,13 @@ namespace Xenologist
                         // The heal pack grows with the fourth root of the mending count. A count
                         // of 16 gives scale 2, and a count of 1 gives scale 1.
                         float size = Mathf.Pow(stackCount, 0.25f);
-                        var gameObject = UnityEngine.Object.Instantiate(Prefabs.Load<GameObject>("RoR2/Base/Tooth/HealPack.prefab"), damageReport.victimBody.transform.position, UnityEngine.Random.rotation);
-                        var teamFilter = gameObject.GetComponent<TeamFilter>();
+                        var healPack = UnityEngine.Object.Instantiate(Prefabs.Load<GameObject>("RoR2/Base/Tooth/HealPack.prefab"), damageReport.victimBody.transform.position, UnityEngine.Random.rotation);
+                        var teamFilter = healPack.GetComponent<TeamFilter>();
                         if (teamFilter)
                         {
                             teamFilter.teamIndex = damageReport.attackerTeamIndex;
                         }
-                        var healthPickup = gameObject.GetComponentInChildren<HealthPickup>();
+                        var healthPickup = healPack.GetComponentInChildren<HealthPickup>();
                         if (healthPickup)
                         {
                             healthPickup.flatHealing = 8;
@@ -165,8 +165,8 @@ namespace Xenologist
                             // 10%.
                             healthPickup.fractionalHealing = 0.02f * stackCount;
                         }
-                        gameObject.transform.localScale = new Vector3(size, size, size);
-                        NetworkServer.Spawn(gameObject);
+                        healPack.transform.localScale = new Vector3(size, size, size);
+                        NetworkServer.Spawn(healPack);
                     }
 
                     bool isCollect = DamageAPI.HasModdedDamageType(damageReport.damageInfo, Prefabs.collect);
@@ -238,9 +238,9 @@ namespace Xenologist
                             // The offset uses integer division. One sample gives an offset of 0
                             // and lands at the core, while three samples give an offset of 1 unit
                             // each.
-                            var gameObject = UnityEngine.Object.Instantiate(Prefabs.samplePickup, damageReport.victimBody.corePosition + direction * (spawnCount / 2), Quaternion.identity);
-                            gameObject.GetComponent<SampleInteraction>().NetworksampleIndex = sampleIdentifier;
-                            NetworkServer.Spawn(gameObject);
+                            var pickup = UnityEngine.Object.Instantiate(Prefabs.samplePickup, damageReport.victimBody.corePosition + direction * (spawnCount / 2), Quaternion.identity);
+                            pickup.GetComponent<SampleInteraction>().NetworksampleIndex = sampleIdentifier;
+                            NetworkServer.Spawn(pickup);
                         }
                     }
                 }
@@ -305,8 +305,8 @@ namespace Xenologist
                             // count.
                             if (boomerangComponent && boomerangComponent.voidCount > 0 && (damageInfo.damageType & DamageType.BypassBlock) != DamageType.Generic)
                             {
-                                var gameObject = UnityEngine.Object.Instantiate(Prefabs.boomerangVoidHitEffect, self.body.corePosition, Quaternion.identity);
-                                var behaviour = gameObject.GetComponent<BoomerangVoidBehaviour>();
+                                var voidHitEffect = UnityEngine.Object.Instantiate(Prefabs.boomerangVoidHitEffect, self.body.corePosition, Quaternion.identity);
+                                var behaviour = voidHitEffect.GetComponent<BoomerangVoidBehaviour>();
                                 behaviour.count = Configs.secondaryVoidtouchedHitCount.Value * boomerangComponent.voidCount;
                                 behaviour.projectile = damageInfo.inflictor;
                                 // The effect receives the damage as already modified above,
@@ -314,13 +314,13 @@ namespace Xenologist
                                 behaviour.damage = damageInfo.damage;
                                 behaviour.attacker = attackBody;
                                 behaviour.target = self;
-                                NetworkServer.Spawn(gameObject);
+                                NetworkServer.Spawn(voidHitEffect);
                             }
 
-                            var boomerSyringeComponent = damageInfo.inflictor.GetComponent<SyringeBehaviour>();
-                            if (boomerSyringeComponent)
+                            var syringeComponent = damageInfo.inflictor.GetComponent<SyringeBehaviour>();
+                            if (syringeComponent)
                             {
-                                if (boomerSyringeComponent.sampleModifiers.Contains(SampleInteraction.SampleIdentifier.Mending_Sample))
+                                if (syringeComponent.sampleModifiers.Contains(SampleInteraction.SampleIdentifier.Mending_Sample))
                                 {
                                     HealOrb healOrb = new HealOrb();
                                     healOrb.origin = self.body.corePosition;
@@ -333,7 +333,7 @@ namespace Xenologist
                                     OrbManager.instance.AddOrb(healOrb);
                                 }
 
-                                if (boomerSyringeComponent.sampleModifiers.Contains(SampleInteraction.SampleIdentifier.Voidtouched_Sample))
+                                if (syringeComponent.sampleModifiers.Contains(SampleInteraction.SampleIdentifier.Voidtouched_Sample))
                                 {
                                     // The knockout chance scales linearly with the voidtouched
                                     // count (index 8).

@@ -264,10 +264,10 @@ namespace Xenologist
         {
             // WaitForCompletion blocks until the addressable is loaded. That is acceptable here
             // only because this runs once during plugin load.
-            GameObject gameObject = Addressables.LoadAssetAsync<GameObject>("RoR2/Base/Huntress/HuntressBody.prefab").WaitForCompletion();
+            GameObject huntressBody = Addressables.LoadAssetAsync<GameObject>("RoR2/Base/Huntress/HuntressBody.prefab").WaitForCompletion();
             // The true argument registers the clone as a networked prefab, which a playable body
             // needs in multiplayer.
-            characterPrefab = PrefabAPI.InstantiateClone(gameObject, "XenologistBody", true);
+            characterPrefab = PrefabAPI.InstantiateClone(huntressBody, "XenologistBody", true);
             UnityEngine.Object.Destroy(characterPrefab.GetComponent<HuntressTracker>()); //Huntress has a tracker component on its body that messes with the scepter skill.
 
             // The owning client is given authority over this object's network state.
@@ -377,13 +377,13 @@ namespace Xenologist
                 rings.transform.localRotation = Quaternion.identity;
                 // The asset must contain at least two MeshRenderers, because indices 0 and 1 are
                 // read directly.
-                var meshrenderer = rings.GetComponentsInChildren<MeshRenderer>();
-                meshrenderer[0].material = xenoMat;
-                meshrenderer[1].material = xenoMat;
+                var ringRenderers = rings.GetComponentsInChildren<MeshRenderer>();
+                ringRenderers[0].material = xenoMat;
+                ringRenderers[1].material = xenoMat;
                 // The rotation goes on each ring's parent, with opposite signs and different
                 // speeds, so the two rings turn against each other.
-                Utils.AddRotationComponent(meshrenderer[0].transform.parent.gameObject, -120, RotateAroundAxis.RotationAxis.Forward);
-                Utils.AddRotationComponent(meshrenderer[1].transform.parent.gameObject, 80, RotateAroundAxis.RotationAxis.Forward);
+                Utils.AddRotationComponent(ringRenderers[0].transform.parent.gameObject, -120, RotateAroundAxis.RotationAxis.Forward);
+                Utils.AddRotationComponent(ringRenderers[1].transform.parent.gameObject, 80, RotateAroundAxis.RotationAxis.Forward);
                 
 
                 UnityEngine.Object.Destroy(modelBase.GetComponent<AnimationEvents>()); //Animation events are not needed as the behaviours using them are no longer used.
@@ -419,14 +419,14 @@ namespace Xenologist
                         defaultMaterial = xenoMat,
                         defaultShadowCastingMode = UnityEngine.Rendering.ShadowCastingMode.On,
                         ignoreOverlays = false,
-                        renderer = meshrenderer[0]
+                        renderer = ringRenderers[0]
                     },
                     new CharacterModel.RendererInfo
                     {
                         defaultMaterial = xenoMat,
                         defaultShadowCastingMode = UnityEngine.Rendering.ShadowCastingMode.On,
                         ignoreOverlays = false,
-                        renderer = meshrenderer[1]
+                        renderer = ringRenderers[1]
                     }
                 };
 
@@ -653,14 +653,14 @@ namespace Xenologist
             SkillSetup();
 
 
-            GameObject gameObject = Addressables.LoadAssetAsync<GameObject>("RoR2/Base/Huntress/HuntressMonsterMaster.prefab").WaitForCompletion();
+            GameObject huntressMaster = Addressables.LoadAssetAsync<GameObject>("RoR2/Base/Huntress/HuntressMonsterMaster.prefab").WaitForCompletion();
             // The true argument registers the cloned master as a networked prefab. Its body is
             // redirected to the new body below.
-            GameObject hunt = PrefabAPI.InstantiateClone(gameObject, "XenologistMaster", true);
-            ContentAddition.AddMaster(hunt);
+            GameObject masterPrefab = PrefabAPI.InstantiateClone(huntressMaster, "XenologistMaster", true);
+            ContentAddition.AddMaster(masterPrefab);
 
-            CharacterMaster component = hunt.GetComponent<CharacterMaster>();
-            component.bodyPrefab = characterPrefab;
+            CharacterMaster master = masterPrefab.GetComponent<CharacterMaster>();
+            master.bodyPrefab = characterPrefab;
         }
         /// <summary>
         /// Every state used by a skill or state machine is registered here, so it can be looked up

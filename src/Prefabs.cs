@@ -70,7 +70,7 @@ namespace Xenologist
         internal static GameObject voidSpecialPreExplosionEffect;
         internal static GameObject droneBody;
         internal static GameObject scanLines;
-        internal static GameObject homingMlachiteSpike;
+        internal static GameObject homingMalachiteSpike;
         internal static GameObject muzzleflashNeutral;
         internal static GameObject muzzleflashBlazing;
         internal static GameObject muzzleflashOverloading;
@@ -294,16 +294,16 @@ namespace Xenologist
             // ParticleSystem.main is a struct handle, and setting properties on it writes through
             // to the system. Hierarchy scaling lets the particles follow the ObjectScaleCurve
             // growth below.
-            var particles1Material = syringeProjectileGhost.GetComponentInChildren<ParticleSystem>().main;
-            particles1Material.scalingMode = ParticleSystemScalingMode.Hierarchy;
+            var syringeGhostMain = syringeProjectileGhost.GetComponentInChildren<ParticleSystem>().main;
+            syringeGhostMain.scalingMode = ParticleSystemScalingMode.Hierarchy;
             
             syringeProjectileGhost.GetComponentInChildren<ParticleSystemRenderer>().material = Load<Material>("RoR2/Base/Common/VFX/matOmniHitspark2Generic.mat");
 
-            ObjectScaleCurve comp = syringeProjectileGhost.AddComponent<ObjectScaleCurve>();
-            comp.useOverallCurveOnly = true;
+            ObjectScaleCurve scaleCurve = syringeProjectileGhost.AddComponent<ObjectScaleCurve>();
+            scaleCurve.useOverallCurveOnly = true;
             // The ghost scales linearly from 0 to full size over its first 0.15 seconds.
-            comp.overallCurve = AnimationCurve.Linear(0f, 0f, 1f, 1f);
-            comp.timeMax = 0.15f;
+            scaleCurve.overallCurve = AnimationCurve.Linear(0f, 0f, 1f, 1f);
+            scaleCurve.timeMax = 0.15f;
 
             // Pooling is disabled on the base ghost before the element variants are cloned, so
             // each clone inherits that setting.
@@ -538,7 +538,7 @@ namespace Xenologist
             colorOverLifetime.enabled = false;
             // startColor is a struct copy: the changed value is assigned to the tracer's particle
             // system.
-            var startColor = particles1Material.startColor;
+            var startColor = syringeGhostMain.startColor;
             startColor.color = MainPlugin.neutralColor;
             startColor.mode = ParticleSystemGradientMode.Color;
             startColor.colorMin = MainPlugin.neutralColor;
@@ -608,11 +608,11 @@ namespace Xenologist
             celestineSpecialAttachment = PrefabAPI.InstantiateClone(Load<GameObject>("RoR2/DLC1/MajorAndMinorConstruct/MegaConstructBubbleShield.prefab"), "XenoCelestineSpecialAttachment");
             var celestineShieldRenderer = celestineSpecialAttachment.GetComponentInChildren<MeshRenderer>();
             Material haunted = Load<Material>("RoR2/Base/EliteHaunted/matHauntedEliteAreaIndicator.mat");
-            List<Material> heals = new List<Material>();
+            List<Material> shieldMaterials = new List<Material>();
             // The same material is repeated 20 times to cover every submesh slot the shield mesh
             // may use; slots beyond the mesh's submesh count are ignored.
-            heals.AddRange(Enumerable.Repeat<Material>(haunted, 20));
-            celestineShieldRenderer.sharedMaterials = heals.ToArray();
+            shieldMaterials.AddRange(Enumerable.Repeat<Material>(haunted, 20));
+            celestineShieldRenderer.sharedMaterials = shieldMaterials.ToArray();
 
             // The duration is read from config once, at prefab creation, so later changes to the
             // config value do not affect this prefab.
@@ -732,12 +732,12 @@ namespace Xenologist
             blazingScan = Utils.NewBuffDef("Blazing Scan", false, false, Assets.MainAssetBundle.LoadAsset<Sprite>("scanIcon"), MainPlugin.blazingColor);
             perfectedScan = Utils.NewBuffDef("Perfected Scan", false, false, Assets.MainAssetBundle.LoadAsset<Sprite>("scanIcon"), MainPlugin.perfectedColor);
 
-            homingMlachiteSpike = PrefabAPI.InstantiateClone(Load<GameObject>("RoR2/Base/ElitePoison/UrchinSeekingProjectile.prefab"), "HomingMlachiteSpike", true);
+            homingMalachiteSpike = PrefabAPI.InstantiateClone(Load<GameObject>("RoR2/Base/ElitePoison/UrchinSeekingProjectile.prefab"), "HomingMlachiteSpike", true);
             DamageTypeCombo newDamageTypeCombo = DamageTypeCombo.Generic;
             DamageAPI.AddModdedDamageType(ref newDamageTypeCombo, disableHealing);
-            homingMlachiteSpike.GetComponent<ProjectileDamage>().damageType = newDamageTypeCombo;
+            homingMalachiteSpike.GetComponent<ProjectileDamage>().damageType = newDamageTypeCombo;
 
-            ContentAddition.AddProjectile(homingMlachiteSpike);
+            ContentAddition.AddProjectile(homingMalachiteSpike);
             LanguageAPI.Add("XENODRONE_NAME", "Spotter Drone");
 
             scanLines = Assets.MainAssetBundle.LoadAsset<GameObject>("ScanLines");
@@ -853,7 +853,7 @@ namespace Xenologist
             ContentAddition.AddMaster(droneMaster);
         }
  
-        internal static void DronePrimarySetup(SkillLocator component)
+        internal static void DronePrimarySetup(SkillLocator skillLocator)
         {
             SkillDef def = ScriptableObject.CreateInstance<SkillDef>();
             def.activationState = new SerializableEntityStateType(typeof(DroneScanState));
@@ -885,10 +885,10 @@ namespace Xenologist
             family.variants = new SkillFamily.Variant[1];
             // skillFamily has no public setter, so the private backing field is written by
             // reflection. Without this step the primary slot would keep the base drone's family.
-            component.primary.SetFieldValue("_skillFamily", family);
+            skillLocator.primary.SetFieldValue("_skillFamily", family);
             // This reads back the same family that was just assigned, so fam and family are the
             // same instance.
-            SkillFamily fam = component.primary.skillFamily;
+            SkillFamily fam = skillLocator.primary.skillFamily;
             fam.variants[0] = new SkillFamily.Variant
             {
                 skillDef = def,

@@ -85,8 +85,8 @@ namespace Xenologist
                 Transform modelTransform = GetModelTransform();
                 if (modelTransform)
                 {
-                    CharacterModel component6 = modelTransform.GetComponent<CharacterModel>();
-                    if (component6)
+                    CharacterModel characterModel = modelTransform.GetComponent<CharacterModel>();
+                    if (characterModel)
                     {
                         // Both overlays remove themselves when their duration ends, so nothing is
                         // left to clean up on exit.
@@ -97,7 +97,7 @@ namespace Xenologist
                         shieldingOverlay.alphaCurve = AnimationCurve.EaseInOut(0f, 1f, 1f, 0f);
                         shieldingOverlay.destroyComponentOnEnd = true;
                         shieldingOverlay.originalMaterial = LegacyResourcesAPI.Load<Material>("Materials/matMercEvisTarget");
-                        shieldingOverlay.AddToCharacerModel(component6);
+                        shieldingOverlay.AddToCharacerModel(characterModel);
 
                         TemporaryOverlay flashingOverlay = modelTransform.gameObject.AddComponent<TemporaryOverlay>();
                         flashingOverlay.duration = 0.7f;
@@ -105,7 +105,7 @@ namespace Xenologist
                         flashingOverlay.alphaCurve = AnimationCurve.EaseInOut(0f, 1f, 1f, 0f);
                         flashingOverlay.destroyComponentOnEnd = true;
                         flashingOverlay.originalMaterial = LegacyResourcesAPI.Load<Material>("Materials/matHuntressFlashExpanded");
-                        flashingOverlay.AddToCharacerModel(component6);
+                        flashingOverlay.AddToCharacerModel(characterModel);
                     }
                 }
             }                       

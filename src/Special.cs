@@ -29,12 +29,12 @@ namespace Xenologist
             duration = baseDuration / attackSpeedStat;
 
             PlayCrossfade("Body", "ArrowBarrageLoop", 0.1f);
-            Transform modelTransform = FindModelChild("Muzzle");
+            Transform muzzle = FindModelChild("Muzzle");
 
-            chargeInstance = UnityEngine.Object.Instantiate(Prefabs.Load<GameObject>("RoR2/Base/LunarWisp/LunarWispBombChargeUp.prefab"), modelTransform.transform.position, Quaternion.identity);
+            chargeInstance = UnityEngine.Object.Instantiate(Prefabs.Load<GameObject>("RoR2/Base/LunarWisp/LunarWispBombChargeUp.prefab"), muzzle.position, Quaternion.identity);
             // The charge effect is parented to the muzzle and scaled to half size, so it follows
             // the hand.
-            chargeInstance.transform.parent = modelTransform;
+            chargeInstance.transform.parent = muzzle;
             chargeInstance.transform.localScale = Vector3.one * 0.5f;
 
             foreach (ParticleSystem particleSystem in chargeInstance.GetComponentsInChildren<ParticleSystem>())
@@ -44,12 +44,12 @@ namespace Xenologist
                 main.scalingMode = ParticleSystemScalingMode.Hierarchy;
             }
 
-            ScaleParticleSystemDuration component = chargeInstance.GetComponent<ScaleParticleSystemDuration>();
-            if (component)
+            ScaleParticleSystemDuration durationScaler = chargeInstance.GetComponent<ScaleParticleSystemDuration>();
+            if (durationScaler)
             {
                 // Matches the effect's lifetime to the charge duration.
-                component.newDuration = duration;
-                component.initialDuration = duration;
+                durationScaler.newDuration = duration;
+                durationScaler.initialDuration = duration;
             }
         }
 

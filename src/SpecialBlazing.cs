@@ -23,7 +23,7 @@ namespace Xenologist
         GameObject fireConeEffect;
         Transform coneMuzzle;
 
-        uint ID;
+        uint loopID;
         CameraTargetParams.AimRequest request;
 
         public override void OnEnter()
@@ -42,7 +42,7 @@ namespace Xenologist
             fireConeEffect.transform.localPosition = Vector3.zero;
 
             // The loop sound's ID is kept so OnExit can stop that exact playback.
-            ID = Util.PlaySound("Play_lemurianBruiser_m2_loop", gameObject);
+            loopID = Util.PlaySound("Play_lemurianBruiser_m2_loop", gameObject);
             Util.PlaySound("Play_lemurianBruiser_m2_shoot", gameObject);
 
             PlayAnimation("Body", "ArrowBarrageLoop");
@@ -123,7 +123,7 @@ namespace Xenologist
             PlayAnimation("Body", "Idle");
             PlayAnimation("FullBody, Override", "FireArrowRain");
 
-            AkSoundEngine.StopPlayingID(ID);
+            AkSoundEngine.StopPlayingID(loopID);
             Util.PlaySound("Play_lemurianBruiser_m2_end", gameObject);
 
             Destroy(fireConeEffect);

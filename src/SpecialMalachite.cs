@@ -35,10 +35,10 @@ namespace Xenologist
 
             // A body can have many hurtboxes; the hitlist makes sure each health component is
             // handled once.
-            Collider[] array = Physics.OverlapSphere(characterBody.corePosition, radius, LayerIndex.entityPrecise.mask);
-            for (int i = 0; i < array.Length; i++)
+            Collider[] colliders = Physics.OverlapSphere(characterBody.corePosition, radius, LayerIndex.entityPrecise.mask);
+            for (int i = 0; i < colliders.Length; i++)
             {
-                HurtBox hurtbox = array[i].GetComponent<HurtBox>();
+                HurtBox hurtbox = colliders[i].GetComponent<HurtBox>();
                 // Skips the user, dead targets and bodies without a team, and keeps only teams
                 // hostile to the user.
                 if (hurtbox && hurtbox.healthComponent != healthComponent && hurtbox.healthComponent.alive && hurtbox.healthComponent.body && hurtbox.healthComponent.body.teamComponent && TeamMask.GetEnemyTeams(teamComponent.teamIndex).HasTeam(hurtbox.healthComponent.body.teamComponent.teamIndex) && !hitlist.Contains(hurtbox.healthComponent))

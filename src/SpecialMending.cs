@@ -58,10 +58,10 @@ namespace Xenologist
         {
             // The heal runs on any exit, interrupted or not, at the user's position at that
             // moment.
-            Collider[] array = Physics.OverlapSphere(transform.position, scale, LayerIndex.entityPrecise.mask);
-            for (int i = 0; i < array.Length; i++)
+            Collider[] colliders = Physics.OverlapSphere(transform.position, scale, LayerIndex.entityPrecise.mask);
+            for (int i = 0; i < colliders.Length; i++)
             {
-                HurtBox hurtbox = array[i].GetComponent<HurtBox>();
+                HurtBox hurtbox = colliders[i].GetComponent<HurtBox>();
                 // Allies are matched by same team index, so the user, who is on that team, is
                 // healed too.
                 if (hurtbox && hurtbox.healthComponent.alive && hurtbox.healthComponent.body && hurtbox.healthComponent.body.teamComponent && hurtbox.healthComponent.body.teamComponent.teamIndex == teamComponent.teamIndex && !hitlist.Contains(hurtbox.healthComponent))

@@ -74,8 +74,8 @@ namespace Xenologist
                     Transform modelTransform = GetModelTransform();
                     if (modelTransform)
                     {
-                        CharacterModel component = modelTransform.GetComponent<CharacterModel>();
-                        if (component)
+                        CharacterModel characterModel = modelTransform.GetComponent<CharacterModel>();
+                        if (characterModel)
                         {
                             TemporaryOverlay shieldingOverlay = modelTransform.gameObject.AddComponent<TemporaryOverlay>();
 
@@ -84,7 +84,7 @@ namespace Xenologist
                             shieldingOverlay.alphaCurve = AnimationCurve.EaseInOut(0f, 1f, 1f, 0f);
                             shieldingOverlay.destroyComponentOnEnd = true;
                             shieldingOverlay.originalMaterial = LegacyResourcesAPI.Load<Material>("Materials/matMercEvisTarget");
-                            shieldingOverlay.AddToCharacerModel(component);
+                            shieldingOverlay.AddToCharacerModel(characterModel);
 
                             TemporaryOverlay flashingOverlay = modelTransform.gameObject.AddComponent<TemporaryOverlay>();
                             flashingOverlay.duration = 0.7f;
@@ -92,17 +92,17 @@ namespace Xenologist
                             flashingOverlay.alphaCurve = AnimationCurve.EaseInOut(0f, 1f, 1f, 0f);
                             flashingOverlay.destroyComponentOnEnd = true;
                             flashingOverlay.originalMaterial = LegacyResourcesAPI.Load<Material>("Materials/matHuntressFlashExpanded");
-                            flashingOverlay.AddToCharacerModel(component);
+                            flashingOverlay.AddToCharacerModel(characterModel);
                         }
                     }
                 }
 
                 // The overlap is re-checked every dash tick, so enemies met anywhere along the
                 // path are caught. The hitlist keeps it to one hit each.
-                Collider[] array = Physics.OverlapSphere(base.transform.position, base.characterBody.radius + 18, LayerIndex.entityPrecise.mask);
-                for (int i = 0; i < array.Length; i++)
+                Collider[] colliders = Physics.OverlapSphere(base.transform.position, base.characterBody.radius + 18, LayerIndex.entityPrecise.mask);
+                for (int i = 0; i < colliders.Length; i++)
                 {
-                    HurtBox hurtbox = array[i].GetComponent<HurtBox>();
+                    HurtBox hurtbox = colliders[i].GetComponent<HurtBox>();
                     if (hurtbox && hurtbox.healthComponent != healthComponent && hurtbox.healthComponent.alive && hurtbox.healthComponent.body && hurtbox.healthComponent.body.teamComponent && TeamMask.GetEnemyTeams(teamComponent.teamIndex).HasTeam(hurtbox.healthComponent.body.teamComponent.teamIndex) && !hitlist.Contains(hurtbox.healthComponent))
                     {
                         hitlist.Add(hurtbox.healthComponent);

@@ -26,10 +26,10 @@ namespace Xenologist
                 // it. For example, a threshold of 0.1 plus 0.2 curse gives 0.3.
                 float curseValue = healthComponent.GetHealthBarValues().curseFraction;
 
-                float result = Configs.specialPerfectedExecuteThreshold.Value + curseValue;
+                float threshold = Configs.specialPerfectedExecuteThreshold.Value + curseValue;
 
                 // This compares the user's own health, not the target's.
-                if(healthComponent.health <= healthComponent.fullHealth * result)
+                if(healthComponent.health <= healthComponent.fullHealth * threshold)
                 {
                     healthComponent.Suicide(gameObject, null, default);
                 }

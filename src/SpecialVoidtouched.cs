@@ -15,11 +15,11 @@ namespace Xenologist
         readonly float duration = 3.5f;
         bool detonated = false;
 
-        uint ID;
+        uint loopID;
         public override void OnEnter()
         {
             base.OnEnter();
-            ID = Util.PlaySound("Play_nullifier_death_vortex_loop", gameObject);
+            loopID = Util.PlaySound("Play_nullifier_death_vortex_loop", gameObject);
             EffectManager.SimpleMuzzleFlash(Prefabs.voidSpecialPreExplosionEffect, gameObject, "Stomach", false);
         }
 
@@ -33,7 +33,7 @@ namespace Xenologist
                 detonated = true;
                 // The loop is stopped by its playing ID and by the stop event, so the vortex sound
                 // ends at the blast.
-                AkSoundEngine.StopPlayingID(ID);
+                AkSoundEngine.StopPlayingID(loopID);
                 Util.PlaySound("Stop_nullifier_death_vortex_loop", gameObject);
                 float scale = 18f;
                 Vector3 center = characterBody.corePosition;
@@ -57,12 +57,12 @@ namespace Xenologist
                     // Distinct entities keep a body with several hurtboxes from being killed more
                     // than once.
                     search.FilterCandidatesByDistinctHurtBoxEntities();
-                    foreach (HurtBox bo in search.GetHurtBoxes())
+                    foreach (HurtBox hurtBox in search.GetHurtBoxes())
                     {
                         // The user is excluded; every other body in range is killed outright with
                         // void death, including allies.
-                        if (bo.healthComponent.gameObject != gameObject)
-                            bo.healthComponent.Suicide(gameObject, null, (DamageTypeCombo)DamageType.VoidDeath);
+                        if (hurtBox.healthComponent.gameObject != gameObject)
+                            hurtBox.healthComponent.Suicide(gameObject, null, (DamageTypeCombo)DamageType.VoidDeath);
                     }
                 }
             }
@@ -75,7 +75,7 @@ namespace Xenologist
         public override void OnExit()
         {
             // An interrupted state stops the loop too.
-            AkSoundEngine.StopPlayingID(ID);
+            AkSoundEngine.StopPlayingID(loopID);
             base.OnExit();
         }
 

@@ -85,7 +85,7 @@ namespace Xenologist {
 
                         // True when the direct hit should count as hostile. False is treated as a
                         // hit on an ally, which switches each case below to its support branch.
-                        bool livingVictim = FriendlyFireManager.ShouldDirectHitProceed(h.healthComponent, GetComponent<TeamFilter>().teamIndex);
+                        bool hostileHit = FriendlyFireManager.ShouldDirectHitProceed(h.healthComponent, GetComponent<TeamFilter>().teamIndex);
 
                         if (behaviour) {
                             for (int i = 0; i < sampleModifiers.Count; i++) {
@@ -102,7 +102,7 @@ namespace Xenologist {
                                         case (int)SampleType.Blazing: //blazing inflicts ignite, buffs allies' damage
 
                                             if (NetworkServer.active) {
-                                                if (livingVictim) {
+                                                if (hostileHit) {
                                                     // The burn damage multiplier scales linearly with
                                                     // the count. For example, a config value of 0.5 with
                                                     // 3 samples gives 1.5.
@@ -162,7 +162,7 @@ namespace Xenologist {
 
                                         case (int)SampleType.Osseous: //osseous radial explosion
 
-                                            if (livingVictim) {
+                                            if (hostileHit) {
                                                 if (NetworkServer.active) {
                                                     // The radius scales with the count. For example, a
                                                     // config value of 4 with 2 samples gives a blast of
@@ -200,7 +200,7 @@ namespace Xenologist {
 
                                         case (int)SampleType.Mending: //mending heals ally
 
-                                            if (!livingVictim) {
+                                            if (!hostileHit) {
                                                 if (NetworkServer.active) {
                                                     EffectManager.SimpleEffect(Prefabs.Load<GameObject>("RoR2/Base/Fruit/FruitHealEffect.prefab"), h.healthComponent.body.corePosition, Quaternion.identity, true);
                                                     // Heals a fraction of the ally's full health per
@@ -214,7 +214,7 @@ namespace Xenologist {
 
                                         case (int)SampleType.Malachite: //malachite creates damaging orbs nearby on hit
 
-                                            if (!livingVictim) {
+                                            if (!hostileHit) {
                                                 if (NetworkServer.active) {
                                                     HurtBox firstTarget = null;
                                                     //if target was alive then select the next one here
@@ -259,7 +259,7 @@ namespace Xenologist {
                                         case (int)SampleType.Axiom: //axiom slows enemies, cloaks allies
 
                                             if (NetworkServer.active) {
-                                                if (livingVictim) {
+                                                if (hostileHit) {
                                                     for (int j = 0; j < count; j++) {
                                                         h.healthComponent.body.AddTimedBuff(Prefabs.slow, 3f, count);
                                                     }
@@ -282,7 +282,7 @@ namespace Xenologist {
 
                                         case (int)SampleType.Voidtouched: //voidtouched chance to ready bear void on allies
 
-                                            if (!livingVictim) {
+                                            if (!hostileHit) {
                                                 // The chance scales with the count. For example, 0.1
                                                 // with 3 samples gives 30 percent, and any value of
                                                 // 1 or more always succeeds.

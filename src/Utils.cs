@@ -221,8 +221,8 @@ namespace Xenologist
             {
                 // Lifetime is set only when the component is added. An existing DestroyOnTimer
                 // keeps its own duration.
-                var dot = effect.AddComponent<DestroyOnTimer>();
-                dot.duration = duration;
+                var destroyTimer = effect.AddComponent<DestroyOnTimer>();
+                destroyTimer.duration = duration;
             }
             if (!effect.GetComponent<UnityEngine.Networking.NetworkIdentity>())
             {

@@ -12,15 +12,15 @@ namespace Xenologist {
         private void Start() {
             HudElement h = GetComponent<HudElement>();
             if (h && h.targetBodyObject && Util.HasEffectiveAuthority(h.targetBodyObject)) {
-                XenoSampleBehaviour dots = h.targetBodyObject.GetComponent<XenoSampleBehaviour>();
-                dots.dotRoot = GetComponent<ChildLocator>().FindChild("root");
-                dots.dots = dots.dotRoot.GetComponentsInChildren<RawImage>();
+                XenoSampleBehaviour behaviour = h.targetBodyObject.GetComponent<XenoSampleBehaviour>();
+                behaviour.dotRoot = GetComponent<ChildLocator>().FindChild("root");
+                behaviour.dots = behaviour.dotRoot.GetComponentsInChildren<RawImage>();
 
-                if (dots.tracker) {
+                if (behaviour.tracker) {
                     // This assumes there are at least as many dots as there are samples in the
                     // list.
-                    for (int i = 0; i < dots.tracker.sampleList.Count; i++) {
-                        dots.dots[i].color = dots.dotColor(dots.tracker.sampleList[i]);
+                    for (int i = 0; i < behaviour.tracker.sampleList.Count; i++) {
+                        behaviour.dots[i].color = behaviour.dotColor(behaviour.tracker.sampleList[i]);
                     }
                 }
             }

@@ -37,10 +37,10 @@ namespace Xenologist {
                 ownerBodyObject = master.minionOwnership.ownerMaster.GetBodyObject();
                 ownerMaster = master.minionOwnership.ownerMaster;
 
-                EntityStateMachine[] comps = ownerBodyObject.GetComponents<EntityStateMachine>();
-                machine = System.Array.Find(comps, x => x.customName == "Drone");
-                AISkillDriver[] comps2 = base.GetComponents<AISkillDriver>();
-                hover = System.Array.Find(comps2, x => x.customName == "HoverEnemies");
+                EntityStateMachine[] machines = ownerBodyObject.GetComponents<EntityStateMachine>();
+                machine = System.Array.Find(machines, x => x.customName == "Drone");
+                AISkillDriver[] drivers = base.GetComponents<AISkillDriver>();
+                hover = System.Array.Find(drivers, x => x.customName == "HoverEnemies");
             }
         }
     }

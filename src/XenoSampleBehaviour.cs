@@ -123,10 +123,10 @@ namespace Xenologist
             body = GetComponent<CharacterBody>();
             if (body && body.modelLocator && body.modelLocator.modelTransform)
             {
-                ChildLocator component = body.modelLocator.modelTransform.GetComponent<ChildLocator>();
-                if (component)
+                ChildLocator childLocator = body.modelLocator.modelTransform.GetComponent<ChildLocator>();
+                if (childLocator)
                 {
-                    displaySamples = component.FindChild("Chest").GetComponentsInChildren<MeshRenderer>();
+                    displaySamples = childLocator.FindChild("Chest").GetComponentsInChildren<MeshRenderer>();
                 }
             }
 
@@ -150,10 +150,10 @@ namespace Xenologist
             teamComponent = GetComponent<TeamComponent>();
             if (body.masterObject)//host spawns drones per-client
             {
-                var b = body.masterObject.GetComponent<SampleTracker>();
-                if (b)
+                var existingTracker = body.masterObject.GetComponent<SampleTracker>();
+                if (existingTracker)
                 {
-                    tracker = b;
+                    tracker = existingTracker;
                 }
                 else
                 {
@@ -161,13 +161,13 @@ namespace Xenologist
                 }
                 if (NetworkServer.active && !tracker.droneMaster)
                 {
-                    MasterSummon x = new MasterSummon();
-                    x.masterPrefab = Prefabs.droneMaster;
-                    x.position = base.transform.position + base.transform.forward * 3f;
-                    x.rotation = Util.QuaternionSafeLookRotation(base.transform.forward);
-                    x.summonerBodyObject = base.gameObject;
-                    x.ignoreTeamMemberLimit = true;
-                    tracker.droneMaster = x.Perform();
+                    MasterSummon summon = new MasterSummon();
+                    summon.masterPrefab = Prefabs.droneMaster;
+                    summon.position = base.transform.position + base.transform.forward * 3f;
+                    summon.rotation = Util.QuaternionSafeLookRotation(base.transform.forward);
+                    summon.summonerBodyObject = base.gameObject;
+                    summon.ignoreTeamMemberLimit = true;
+                    tracker.droneMaster = summon.Perform();
                     Deployable deployable = tracker.droneMaster.gameObject.AddComponent<Deployable>();
                     deployable.onUndeploy = new UnityEngine.Events.UnityEvent();
                     deployable.onUndeploy.AddListener(tracker.droneMaster.TrueKill);
@@ -202,11 +202,11 @@ namespace Xenologist
                 }
                 foreach (var i in tracker.sampleList)
                 {
-                    var x = sampleCount[i];
-                    var y = SpecialPickerState.indexSkillDef(i);
-                    if (x == 10)
+                    var count = sampleCount[i];
+                    var skillDef = SpecialPickerState.indexSkillDef(i);
+                    if (count == 10)
                     {
-                        body.skillLocator.special.SetSkillOverride(gameObject, y, GenericSkill.SkillOverridePriority.Replacement);
+                        body.skillLocator.special.SetSkillOverride(gameObject, skillDef, GenericSkill.SkillOverridePriority.Replacement);
                     }
                 }
             } 
@@ -381,9 +381,9 @@ namespace Xenologist
             this.sampleCounters = samplePanel.GetComponentsInChildren<TextMeshProUGUI>();
             for (int i = 0; i < this.sampleCounters.Length; i++)
             {
-                TextMeshProUGUI textMeshProUGUI = this.sampleCounters[i];
-                int num = tracker.sampleList.Count((int x) => x == i);
-                textMeshProUGUI.text = num > 0 ? "x" + num.ToString() : "";
+                TextMeshProUGUI sampleCounter = this.sampleCounters[i];
+                int count = tracker.sampleList.Count(x => x == i);
+                sampleCounter.text = count > 0 ? "x" + count.ToString() : "";
             }
         }
     }

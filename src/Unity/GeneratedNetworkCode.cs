@@ -44,29 +44,29 @@ namespace Unity
             }
             // The length is cut to 16 bits. Arrays of 65536 or more elements write a wrapped count
             // but still write every value, which desynchronizes the reader.
-            ushort num = (ushort)value.Length;
-            writer.Write(num);
-            for (ushort arg = 0; arg < value.Length; arg++)
+            ushort count = (ushort)value.Length;
+            writer.Write(count);
+            for (ushort i = 0; i < value.Length; i++)
             {
-                writer.WritePackedUInt32((uint)value[arg]);
+                writer.WritePackedUInt32((uint)value[i]);
             }
         }
 
         /// <summary>
         /// Writes exactly what _WriteArrayInt32_None writes.
         /// </summary>
-        public static void ah(NetworkWriter writer, int[] value)
+        public static void WriteArrayInt32(NetworkWriter writer, int[] value)
         {
             if (value == null)
             {
                 writer.Write((ushort)0);
                 return;
             }
-            ushort num = (ushort)value.Length;
-            writer.Write(num);
-            for (ushort arg = 0; arg < value.Length; arg++)
+            ushort count = (ushort)value.Length;
+            writer.Write(count);
+            for (ushort i = 0; i < value.Length; i++)
             {
-                writer.WritePackedUInt32((uint)value[arg]);
+                writer.WritePackedUInt32((uint)value[i]);
             }
         }
 

@@ -104,7 +104,7 @@ namespace Xenologist.Tests
             Assert.Equal(new byte[] { 2, 0, 1, 0xC8, 0x01 }, Written(GeneratedNetworkCode._WriteArrayInt32_None, new[] { 1, 200 }));
             foreach (int[] value in new[] { null, new int[0], new[] { 1, -200, 70000 } })
             {
-                Assert.Equal(Written(GeneratedNetworkCode._WriteArrayInt32_None, value), Written(GeneratedNetworkCode.ah, value));
+                Assert.Equal(Written(GeneratedNetworkCode._WriteArrayInt32_None, value), Written(GeneratedNetworkCode.WriteArrayInt32, value));
             }
         }
 
