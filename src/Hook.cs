@@ -328,7 +328,7 @@ namespace Xenologist
                                     // Lifesteal uses the modified damage times the config value
                                     // times the mending count (index 4, the EliteEarth
                                     // identifier).
-                                    healOrb.healValue = damageInfo.damage * Configs.primaryMendingLSMult.Value * attackSample.sampleCount[4];
+                                    healOrb.healValue = damageInfo.damage * Configs.primaryMendingLSMult.Value * attackSample.sampleCount[SampleInteraction.SampleIdentifier.Mending_Sample];
                                     healOrb.overrideDuration = UnityEngine.Random.Range(0.3f, 0.6f);
                                     OrbManager.instance.AddOrb(healOrb);
                                 }
@@ -337,7 +337,7 @@ namespace Xenologist
                                 {
                                     // The knockout chance scales linearly with the voidtouched
                                     // count (index 8).
-                                    if (RoR2Application.rng.RangeFloat(0f, 1f) <= (Configs.primaryVoidtouchedKOChance.Value * attackSample.sampleCount[8]))
+                                    if (RoR2Application.rng.RangeFloat(0f, 1f) <= (Configs.primaryVoidtouchedKOChance.Value * attackSample.sampleCount[SampleInteraction.SampleIdentifier.Voidtouched_Sample]))
                                     {
                                         // This damage info has no inflictor. When self.TakeDamage
                                         // re-enters this hook, the syringe and boomerang branches

@@ -59,7 +59,7 @@ namespace Xenologist {
             if (behaviour) {
                 // Sample type 5 enables the MalachiteTargetFinder, which must already exist on the
                 // prefab in a disabled state.
-                int count = behaviour.GetSampleCount(5);
+                int count = behaviour.GetSampleCount((int)SampleType.Malachite);
                 if (count > 0) {
                     MalachiteTargetFinder targetFinder = GetComponent<MalachiteTargetFinder>();
                     targetFinder.count = count;

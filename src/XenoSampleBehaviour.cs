@@ -79,13 +79,13 @@ namespace Xenologist
                 case 2:
                     return MainPlugin.overloadingColor;
                 case 3:
-                    return new Color(0.5254902f, 0.9098039f, 0.9490196f);
+                    return MainPlugin.glacialColor;
                 case 4:
                     return MainPlugin.mendingColor;
                 case 5:
-                    return new Color(0.2627451f, 0.5647059f, 0.2980392f);
+                    return MainPlugin.malachiteColor;
                 case 6:
-                    return new Color(0.2627451f, 0.6039216f, 0.5803922f);
+                    return MainPlugin.celestineColor;
                 case 7:
                     return MainPlugin.perfectedColor;
                 case 8:
